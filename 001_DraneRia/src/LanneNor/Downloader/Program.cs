@@ -1,0 +1,27 @@
+using DraneRia.Core;
+using System;
+
+namespace LanneNor.Downloader
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            var firstDownload = new DownloadItem(new DraneRia.Data.DownloadItemData
+                (new Uri("http://downloads.example/ysd.exe"), @"c:\temp2\", "Test2.part"));
+            var secondDownload = new DownloadItem(new DraneRia.Data.DownloadItemData
+                (new Uri("http://downloads.example/ysd.exe"), @"c:\temp2\", "Test1.part"));
+
+            var downloadManager = new DownloadManager();
+            downloadManager.DownloadItems.Add(secondDownload);
+            downloadManager.DownloadItems.Add(firstDownload);
+            downloadManager.DownloadAsync();
+            // Polls once a second until the manager reports a terminal state; Stopped is not among
+            // them, so a cancelled run keeps this loop waiting.
+            while (downloadManager.State.State != DownloadState.Finished && downloadManager.State.State != DownloadState.Error && downloadManager.State.State != DownloadState.NotFound)
+                System.Threading.Thread.Sleep(1000);
+            // Cancels and waits at most 100 ms for the running task before the process exits.
+            downloadManager.StopAndWait(100);
+        }
+    }
+}

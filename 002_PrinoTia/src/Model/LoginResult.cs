@@ -1,0 +1,12 @@
+namespace PrinoTia.Model
+{
+    public enum LoginResult
+    {
+        Later,
+        Success,
+        LoginWrong,
+        ContactSupport,
+        TooMany,
+        UnhandledError
+    }
+}

@@ -1,0 +1,14 @@
+namespace WellaNia.ViewModel.Commands
+{
+	/// <summary>
+	/// Single shared instances for XAML to reference through x:Static. The name MinimzeApplication
+	/// is kept as spelled.
+	/// </summary>
+	public static class Commands
+	{
+		public static readonly CloseApplicationCommand CloseApplication = new CloseApplicationCommand();
+		public static readonly ShowApplicationCommand ShowApplication = new ShowApplicationCommand();
+		public static readonly MinimizeApplicationCommand MinimzeApplication = new MinimizeApplicationCommand();
+		public static readonly ToggleApplicationSizeCommand ToggleApplication = new ToggleApplicationSizeCommand();
+	}
+}
