@@ -159,8 +159,8 @@ namespace ActiveProtect.SqlLite
             // stores the value truncated to whole seconds.
             cmd.Parameters.AddWithValue("@lastChecked",
                 DateTime.Parse(file.LastChecked.ToString(), CultureInfo.CurrentCulture));
-            cmd.Parameters.AddWithValue("@filename", file.Filename);
-            cmd.Parameters.AddWithValue("@downloadDate",
+            cmd.Parameters.AddWithValue("@Filename", file.Filename);
+            cmd.Parameters.AddWithValue("@DownloadDate",
                 DateTime.Parse(file.DownloadDate.ToString(), CultureInfo.CurrentCulture));
             cmd.Parameters.AddWithValue("@VirusTotalLink", file.VirusTotalLink);
             cmd.Parameters.AddWithValue("@numberOfScans", file.NumberOfScans);
@@ -243,9 +243,9 @@ namespace ActiveProtect.SqlLite
             cmd.Parameters.AddWithValue("@idParam", file.Id);
             cmd.Parameters.AddWithValue("@filename", file.Filename);
             cmd.Parameters.AddWithValue("@downloadDate", DateTime.Parse(file.DownloadDate.ToString(), CultureInfo.CurrentCulture));
-            cmd.Parameters.AddWithValue("@virusTotalLink", file.VirusTotalLink);
+            cmd.Parameters.AddWithValue("@virustotallink", file.VirusTotalLink);
 
-            WriteOverlayChanges(file.Path, FileType.DangerousFile);
+            WriteOverlayChanges(file.Path, FileType.InfectedFile);
 
             long returnValue = (long)ExecuteCommand(cmd, true, "InfectedFiles");
 
@@ -669,7 +669,7 @@ namespace ActiveProtect.SqlLite
             var command =
                 new SQLiteCommand(
                     "select filename ,downloadDate, count(downloadDate) as sumItems," + "\"" +
-                    FileType.DangerousFile + "\" as Filetype" +
+                    FileType.InfectedFile + "\" as Filetype" +
                     " from InfectedFiles where strftime('%d.%m.%Y',downloadDate) like '%." + thisMonth +
                     ".%'group by strftime('%d.%m.%Y',downloadDate), Filetype"
                         , _mDbConnection);
@@ -683,7 +683,7 @@ namespace ActiveProtect.SqlLite
                 var data = int.Parse(result[2].ToString());
                 var date = DateTime.Parse(result["downloadDate"].ToString(),
                     CultureInfo.CurrentCulture);
-                resultList.Add(new StatisticsData(date, data, FileType.DangerousFile));
+                resultList.Add(new StatisticsData(date, data, FileType.InfectedFile));
             }
 
             return resultList;
@@ -725,7 +725,7 @@ namespace ActiveProtect.SqlLite
                     " group by strftime('%d.%m.%Y',downloadDate), Filetype " +
     
                     "UNION ALL " +
-                    "select downloadDate, count(id) as sumItems, '" + FileType.DangerousFile +
+                    "select downloadDate, count(id) as sumItems, '" + FileType.InfectedFile +
                     "' as Filetype from InfectedFiles " +
                     "group by strftime('%d.%m.%Y',downloadDate), Filetype " +
     
@@ -764,7 +764,7 @@ namespace ActiveProtect.SqlLite
                                   " UNION " +
                                   "select i.path, 'InfectedFile' as Filetype from InfectedFiles i " +
                                   " UNION " +
-                                  "select n.path, '_newFile ' as Filetype from NewFiles n " +
+                                  "select n.path, 'NewFile' as Filetype from NewFiles n " +
                                   ") a where a.path = @path"
                     , _mDbConnection);
 
@@ -779,7 +779,7 @@ namespace ActiveProtect.SqlLite
             result.Read();
                 switch ((FileType) Enum.Parse(typeof(FileType), result[1].ToString()))
                 {
-                    case FileType.DangerousFile:
+                    case FileType.InfectedFile:
                         return new InfectedFile(result[0].ToString(), FileType.SafeFile);
                     case FileType.NewFile:
                         return new NewFile(result[0].ToString(), FileType.SafeFile, -1);
@@ -885,7 +885,7 @@ namespace ActiveProtect.SqlLite
             ExecuteSelectCommand(new SQLiteCommand("Delete from NewFiles;", _mDbConnection));
             OverlayFilePaths.Clean(FileType.NewFile);
             ExecuteSelectCommand(new SQLiteCommand("Delete from InfectedFiles;", _mDbConnection));
-            OverlayFilePaths.Clean(FileType.DangerousFile);
+            OverlayFilePaths.Clean(FileType.InfectedFile);
         }
 
         /// <summary>

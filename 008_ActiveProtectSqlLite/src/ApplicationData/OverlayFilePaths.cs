@@ -22,11 +22,11 @@ namespace ActiveProtect.SqlLite.ApplicationData
             path = Path.Combine(path, "ActiveProtect");
             switch (fType)
             {
-                case FileType.Scanned:
+                case FileType.SafeFile:
                     return Path.Combine(path, "scanned.cry");
-                case FileType.Infected:
+                case FileType.InfectedFile:
                     return Path.Combine(path, "infected.cry");
-                case FileType.New:
+                case FileType.NewFile:
                     return Path.Combine(path, "scanning.cry");
                 default:
                    throw new InvalidEnumArgumentException();
@@ -91,13 +91,13 @@ namespace ActiveProtect.SqlLite.ApplicationData
             List<IScannFile> files;
             switch (t)
             {
-                case FileType.Scanned:
+                case FileType.SafeFile:
                     files = SqLiteAccess.Instance.SelectSafeFiles();
                     break;
-                case FileType.Infected:
+                case FileType.InfectedFile:
                     files = SqLiteAccess.Instance.SelectInfectedFiles();
                     break;
-                case FileType.New:
+                case FileType.NewFile:
                     files = SqLiteAccess.Instance.SelectNewFiles();
                     break;
                 default:
