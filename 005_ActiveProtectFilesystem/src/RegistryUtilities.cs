@@ -29,7 +29,7 @@ namespace ActiveProtect.Filesystem
 		/// </summary>
 		public void CheckAndArrangeObrotiaOverlays(bool read, string copyTarget = "")
 		{
-		    CytaLin.Log.Instance.Info("CheckAndArrangeObrotiaOverlays");
+		    AbLog.Log.Instance.Info("CheckAndArrangeObrotiaOverlays");
             var sh = new ShellExecutionHelper();
             // OpenSubKey returns null when the key is missing. Asking for write access without
             // admin rights throws instead of returning null.
@@ -38,7 +38,7 @@ namespace ActiveProtect.Filesystem
 		    {
                 throw new WindowsUser.InsufficientPermissionExeption("Need root access for this");
             }
-            CytaLin.Log.Instance.Info("Registry root exists");
+            AbLog.Log.Instance.Info("Registry root exists");
 			var subkeys = reg.GetSubKeyNames();
 		    // The result holds the flags in the order scanned, scanning, infected, as built by
 		    // CheckIfRegistryKeyExist. Only a check that all three are true depends on this order.
@@ -54,18 +54,18 @@ namespace ActiveProtect.Filesystem
                 throw new WindowsUser.InsufficientPermissionExeption("Need root access for this");
 
 		    string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\srm.exe" ;
-            CytaLin.Log.Instance.Info("Path to srm.exe: " + path);
+            AbLog.Log.Instance.Info("Path to srm.exe: " + path);
 		    // The files have to be in copyTarget before install.bat runs from there. If copyTarget
 		    // is empty, the command becomes "\install.bat", which resolves against the root of the
 		    // current drive.
 		    CopyToAppData(copyTarget);
 		    string command = copyTarget + "\\install.bat";
-		    CytaLin.Log.Instance.Info("Executing: "+command);
+		    AbLog.Log.Instance.Info("Executing: "+command);
 		    sh.ExecuteCommand(command);
 		    // The subkey names are read again because the batch file may have added new handler
 		    // keys that now need to be renamed.
 		    subkeys = reg.GetSubKeyNames();
-            CytaLin.Log.Instance.Info("shellExec done");
+            AbLog.Log.Instance.Info("shellExec done");
             MoveEntriesToTop(subkeys, reg);
            
 		}
@@ -78,15 +78,15 @@ namespace ActiveProtect.Filesystem
 	    {
 	        var returnValue = new List<bool>();
 	        var scan = DoesEntryExist(subkeys, OverlayConfiguration.ScanningStrongExtensionName);
-            CytaLin.Log.Instance.Info("ScanningStrongExtensionName: "+ scan);
+            AbLog.Log.Instance.Info("ScanningStrongExtensionName: "+ scan);
 
 	        var scanned = DoesEntryExist(subkeys, OverlayConfiguration.ScannedStrongExtensionName);
-            CytaLin.Log.Instance.Info("ScannedStrongExtensionName: "+ scanned);
+            AbLog.Log.Instance.Info("ScannedStrongExtensionName: "+ scanned);
 
 	        var infected = DoesEntryExist(subkeys, OverlayConfiguration.InfectedStrongExtensionName);
-            CytaLin.Log.Instance.Info("InfectedStrongExtensionName:"+ infected);
+            AbLog.Log.Instance.Info("InfectedStrongExtensionName:"+ infected);
 
-            CytaLin.Log.Instance.Info("Registry keys:  Scanned: " +scanned +", scanning: " +scan + ", infectedkey: "+infected);
+            AbLog.Log.Instance.Info("Registry keys:  Scanned: " +scanned +", scanning: " +scan + ", infectedkey: "+infected);
 	        returnValue.Add(scanned);
 	        returnValue.Add(scan);
 	        returnValue.Add(infected);
@@ -103,7 +103,7 @@ namespace ActiveProtect.Filesystem
 	    {
 	        var path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)+ @"\srm.exe";
             var target = copyTarget + "\\srm.exe";
-            CytaLin.Log.Instance.Info("Path to srm.exe: " + path +" - target: "+ target);
+            AbLog.Log.Instance.Info("Path to srm.exe: " + path +" - target: "+ target);
             if (File.Exists(path)&& File.Exists(target))
             {
                 SafeDelete(target);
@@ -115,7 +115,7 @@ namespace ActiveProtect.Filesystem
             
 	        path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\"+OverlayConfiguration.ScanningStrongDllName;
 	        target = copyTarget + "\\" + OverlayConfiguration.ScanningStrongDllName;
-            CytaLin.Log.Instance.Info("Path to " + OverlayConfiguration.ScanningStrongDllName +": " + path + " - target: " + target);
+            AbLog.Log.Instance.Info("Path to " + OverlayConfiguration.ScanningStrongDllName +": " + path + " - target: " + target);
             if (File.Exists(path) && File.Exists(target))
             {
                 SafeDelete(target);
@@ -127,7 +127,7 @@ namespace ActiveProtect.Filesystem
 
             target = copyTarget + "\\" + OverlayConfiguration.InfectedStrongDllName;
             path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\" + OverlayConfiguration.InfectedStrongDllName;
-            CytaLin.Log.Instance.Info("Path to " + OverlayConfiguration.InfectedStrongDllName + ": " + path + " - target: " + target);
+            AbLog.Log.Instance.Info("Path to " + OverlayConfiguration.InfectedStrongDllName + ": " + path + " - target: " + target);
             if (File.Exists(path) && File.Exists(target))
             {
                 SafeDelete(target);
@@ -139,7 +139,7 @@ namespace ActiveProtect.Filesystem
 
             target = copyTarget + "\\" +OverlayConfiguration.ScannedStrongDllName;
             path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\" + OverlayConfiguration.ScannedStrongDllName;
-            CytaLin.Log.Instance.Info("Path to " + OverlayConfiguration.ScannedStrongDllName + ": " + path + " - target: " + target);
+            AbLog.Log.Instance.Info("Path to " + OverlayConfiguration.ScannedStrongDllName + ": " + path + " - target: " + target);
             if (File.Exists(path) && File.Exists(target))
             {
                 SafeDelete(target);
@@ -150,7 +150,7 @@ namespace ActiveProtect.Filesystem
             }
 		    target = copyTarget + "\\install.bat";
 		    path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\install.bat";
-		    CytaLin.Log.Instance.Info("Path to install.bat: " + path + " - target: " + target);
+		    AbLog.Log.Instance.Info("Path to install.bat: " + path + " - target: " + target);
 		    if (File.Exists(path) && File.Exists(target))
 		    {
                 SafeDelete(target);
@@ -161,7 +161,7 @@ namespace ActiveProtect.Filesystem
 		    }
             target = copyTarget + "\\uninstall.bat";
             path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\uninstall.bat";
-            CytaLin.Log.Instance.Info("Path to uninstall.bat: " + path + " - target: " + target);
+            AbLog.Log.Instance.Info("Path to uninstall.bat: " + path + " - target: " + target);
             if (File.Exists(path) && File.Exists(target))
             {
                 SafeDelete(target);
@@ -173,7 +173,7 @@ namespace ActiveProtect.Filesystem
 
             target = copyTarget + "\\SharpShell.dll";
             path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\SharpShell.dll";
-            CytaLin.Log.Instance.Info("Path to SharpShell.dll: " + path + " - target: " + target);
+            AbLog.Log.Instance.Info("Path to SharpShell.dll: " + path + " - target: " + target);
             if (File.Exists(path) && File.Exists(target))
             {
                 SafeDelete(target);
@@ -196,7 +196,7 @@ namespace ActiveProtect.Filesystem
             }
             catch (Exception e)
             {
-                CytaLin.Log.Instance.Error(e);
+                AbLog.Log.Instance.Error(e);
             }
         }
 
@@ -328,17 +328,17 @@ namespace ActiveProtect.Filesystem
 					FileName = @"ActiveProtect.RegistryScanner.exe"
 				}
 			};
-			CytaLin.Log.Instance.Info("p.StartInfo.WorkingDirectory: "+ p.StartInfo.WorkingDirectory + " -- FileName: "+ @"ActiveProtect.RegistryScanner.exe");
+			AbLog.Log.Instance.Info("p.StartInfo.WorkingDirectory: "+ p.StartInfo.WorkingDirectory + " -- FileName: "+ @"ActiveProtect.RegistryScanner.exe");
 			// The flag is inverted: false adds the autostart entry and true removes it.
 			if (!checkedValue) //add file to autostart
 			{
 				string location = applicationPath;
 				p.StartInfo.Arguments = "true " + location+ @"\ActiveProtect.exe";
-				CytaLin.Log.Instance.Info("p.StartInfo.Arguments  -> true "+ location + @"\ActiveProtect.exe");
+				AbLog.Log.Instance.Info("p.StartInfo.Arguments  -> true "+ location + @"\ActiveProtect.exe");
 			}
 			else //remove file from autostart
 			{
-                CytaLin.Log.Instance.Info("p.StartInfo.Arguments -> false null");
+                AbLog.Log.Instance.Info("p.StartInfo.Arguments -> false null");
 				p.StartInfo.Arguments = "false null";
 			}
             // Major version 6 and above is Vista and later. There the runas verb asks for
@@ -346,7 +346,7 @@ namespace ActiveProtect.Filesystem
             if (Environment.OSVersion.Version.Major >= 6)
             {
                 // Windows Vista or higher
-                CytaLin.Log.Instance.Info("runas admin");
+                AbLog.Log.Instance.Info("runas admin");
                 p.StartInfo.Verb = "runas";
             }
 		    try
@@ -356,13 +356,13 @@ namespace ActiveProtect.Filesystem
 				// If the user declines the UAC prompt, Start throws Win32Exception. The catch
 				// below logs it, and the autostart state stays unchanged.
 				p.Start();
-				CytaLin.Log.Instance.Info("p.Start()");
+				AbLog.Log.Instance.Info("p.Start()");
 				p.WaitForExit();
-                CytaLin.Log.Instance.Info("p.WaitForExit()");
+                AbLog.Log.Instance.Info("p.WaitForExit()");
 			}
 			catch (Exception e)
 			{
-				CytaLin.Log.Instance.Info(e);
+				AbLog.Log.Instance.Info(e);
 			}
 		}
 	}

@@ -7,7 +7,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
-using CytaLin;
+using AbLog;
 using ActiveProtect.Common;
 using ActiveProtect.Common.SqlModel;
 using ActiveProtect.Common.Webservice;
@@ -162,9 +162,9 @@ namespace ActiveProtect.Filesystem.Checker
                 }
             }
 
-            OverlayFilePaths.Clean(FileType.all);
-            OverlayFilePaths.Clean(FileType.executable);
-            OverlayFilePaths.Clean(FileType.zip);
+            OverlayFilePaths.Clean(FileType.SafeFile);
+            OverlayFilePaths.Clean(FileType.NewFile);
+            OverlayFilePaths.Clean(FileType.InfectedFile);
         }
 
         private void CheckProbablyCleanFileQueue(object sender, ElapsedEventArgs elapsedEventArgs)
@@ -197,7 +197,7 @@ namespace ActiveProtect.Filesystem.Checker
 
                 //upload file to VirusTotal
                 vresult = _virusTotal.CheckFile(top.Path);
-                EvaluateResult(vresult, FileType.executable, top.File);
+                EvaluateResult(vresult, FileType.NewFile, top.File);
             }
         }
 
@@ -272,7 +272,7 @@ namespace ActiveProtect.Filesystem.Checker
                         // ignored
                         vresult = new WebserviceResult("","","", "");
                     }
-                    EvaluateResult(vresult, FileType.executable, top.File);
+                    EvaluateResult(vresult, FileType.NewFile, top.File);
                 }
 
                 Thread.Sleep(Configuration.NewFileThreadSleep);
@@ -347,13 +347,13 @@ namespace ActiveProtect.Filesystem.Checker
             }
             else if (result.status.Equals(WebserviceResultStatus.Clean))
             {
-                if (filetype != FileType.executable) return;
+                if (filetype != FileType.NewFile) return;
                 StoreSafeFile((NewFile) File);
                 Log.Instance.Info(((NewFile) File).Path + " is clean");
             }
             else if (result.status.Equals(WebserviceResultStatus.Infected))
             {
-                if (filetype != FileType.executable) return;
+                if (filetype != FileType.NewFile) return;
                 var nfArray = (NewFile) File;
                 SqLiteAccess.Instance.DeleteNewFile((NewFile) File);
 

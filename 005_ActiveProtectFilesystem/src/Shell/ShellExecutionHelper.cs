@@ -1,5 +1,5 @@
 using System.Diagnostics;
-using CytaLin;
+using AbLog;
 
 namespace ActiveProtect.Filesystem.Shell
 {

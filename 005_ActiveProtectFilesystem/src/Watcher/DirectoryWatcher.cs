@@ -5,10 +5,9 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using ActiveProtect.Common;
-using ActiveProtect.Common.Files;
 using ActiveProtect.Common.SqlModel;
 using ActiveProtect.SqlLite;
-using CytaLin;
+using AbLog;
 
 namespace ActiveProtect.Filesystem.Watcher
 {
