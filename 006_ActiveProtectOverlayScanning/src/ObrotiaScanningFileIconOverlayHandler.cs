@@ -1,10 +1,8 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
-using SharpShell.Attributes;
 using SharpShell.Interop;
 using SharpShell.SharpIconOverlayHandler;
-using SharpShell.SharpIconHandler;
 
 namespace ActiveProtect.Overlay.Scanning
 {

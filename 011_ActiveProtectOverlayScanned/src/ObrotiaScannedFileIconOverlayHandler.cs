@@ -1,7 +1,6 @@
 using System.Runtime.InteropServices;
 using System;
 using System.IO;
-using SharpShell.Attributes;
 using SharpShell.SharpIconOverlayHandler;
 
 namespace ActiveProtect.Overlay.Scanned

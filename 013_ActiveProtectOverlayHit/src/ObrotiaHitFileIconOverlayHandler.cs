@@ -1,6 +1,5 @@
 using System.Drawing;
 using System.IO;
-using SharpShell.Attributes;
 using SharpShell.Interop;
 using SharpShell.SharpIconOverlayHandler;
 
