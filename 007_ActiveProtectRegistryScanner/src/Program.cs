@@ -6,7 +6,6 @@ using ActiveProtect.RegistryScanner.Properties;
 using System;
 using System.IO;
 using System.Reflection;
-using System.Windows.Forms;
 using Microsoft.Win32.TaskScheduler;
 
 namespace ActiveProtect.RegistryScanner
