@@ -5,12 +5,17 @@ namespace LanneNor.Downloader
 {
     class Program
     {
+        /// <summary>
+        /// LanneNor.Downloader.exe [url] [folder]; without them the defaults below are used.
+        /// </summary>
         static void Main(string[] args)
         {
+            var url = new Uri(args.Length > 0 ? args[0] : "http://downloads.example/ysd.exe");
+            var folder = args.Length > 1 ? args[1] : @"c:\temp2\";
             var firstDownload = new DownloadItem(new DraneRia.Data.DownloadItemData
-                (new Uri("http://downloads.example/ysd.exe"), @"c:\temp2\", "Test2.part"));
+                (url, folder, "Test2.part"));
             var secondDownload = new DownloadItem(new DraneRia.Data.DownloadItemData
-                (new Uri("http://downloads.example/ysd.exe"), @"c:\temp2\", "Test1.part"));
+                (url, folder, "Test1.part"));
 
             var downloadManager = new DownloadManager();
             downloadManager.DownloadItems.Add(secondDownload);
