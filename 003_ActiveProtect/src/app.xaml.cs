@@ -6,13 +6,11 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows;
-using ActiveProtect.Common.ActiveProtect;
 using ActiveProtect.Common.Bit;
 using ActiveProtect.Common.SqlModel;
 using ActiveProtect.Filesystem;
 using ActiveProtect.Model;
 using ActiveProtect.SqlLite;
-using ActiveProtect.View.PopUps.RegistryChanged;
 using ActiveProtect.View.PopUps.StartUpTutorial;
 using ActiveProtect.View.Windows;
 using ActiveProtect.ViewModel.ViewModels;
@@ -406,9 +404,9 @@ namespace ActiveProtect
 
         private void CleanOverlay()
         {
-            ApplicationData.OverlayFilePaths.Clean(FileType.File);
-            ApplicationData.OverlayFilePaths.Clean(FileType.Directory);
-            ApplicationData.OverlayFilePaths.Clean(FileType.Drive);
+            ActiveProtect.SqlLite.ApplicationData.OverlayFilePaths.Clean(FileType.SafeFile);
+            ActiveProtect.SqlLite.ApplicationData.OverlayFilePaths.Clean(FileType.InfectedFile);
+            ActiveProtect.SqlLite.ApplicationData.OverlayFilePaths.Clean(FileType.NewFile);
         }
 
         /// <summary>
@@ -449,14 +447,22 @@ namespace ActiveProtect
         {
             try
             {
-                ApplicationData.OverlayFilePaths.Clean(FileType.File);
-                ApplicationData.OverlayFilePaths.Clean(FileType.Directory);
-                ApplicationData.OverlayFilePaths.Clean(FileType.Drive);
+                ActiveProtect.SqlLite.ApplicationData.OverlayFilePaths.Clean(FileType.SafeFile);
+                ActiveProtect.SqlLite.ApplicationData.OverlayFilePaths.Clean(FileType.InfectedFile);
+                ActiveProtect.SqlLite.ApplicationData.OverlayFilePaths.Clean(FileType.NewFile);
             }
             catch (Exception)
             {
                 // Ignored
             }
+        }
+
+        /// <summary>
+        /// The tray menu's entry: opens the menus window, or brings an open one to the front.
+        /// </summary>
+        private void OpenMenues_Click(object sender, RoutedEventArgs e)
+        {
+            if (!IsMainWindowOpen()) new MenuesViewModel(true);
         }
 
         private void App_OnExit(object sender, ExitEventArgs e)

@@ -1,7 +1,6 @@
 using ActiveProtect.ViewModel.ViewModels;
 using System.ComponentModel;
 using System.Windows;
-using ActiveProtect.View.PopUps.StartUpTutorial.Views;
 
 namespace ActiveProtect.View.PopUps.StartUpTutorial
 {
