@@ -14,7 +14,7 @@ namespace AbDefault
     public static class AbApiDefault
     {
         public static AbApiRequestSettings DefaultRequestSettings(AppInformation appInformation, string language,
-            Dictionary<string, string> languageVersions)
+            Dictionary<string, float> languageVersions)
         {
             var settings = new AbApiRequestSettings { Url = "https://api.vendor.example/api.php" };
             settings.Values["method"] = "appStart";
@@ -23,7 +23,7 @@ namespace AbDefault
             settings.Values["version"] = appInformation?.Version;
             settings.Values["affiliate"] = appInformation?.Affiliate;
             settings.Values["lang"] = language;
-            foreach (var pair in languageVersions) settings.Values["langVersion[" + pair.Key + "]"] = pair.Value;
+            foreach (var pair in languageVersions) settings.Values["langVersion[" + pair.Key + "]"] = pair.Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
             return settings;
         }
     }

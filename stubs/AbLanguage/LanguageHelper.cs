@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Markup;
@@ -30,11 +31,11 @@ namespace AbLanguage
             Init(Path.Combine(ApplicationHelper.GetApplicationPath(), "Languages"), appInformation.AppName, language);
 
         /// <summary>
-        /// Selects the language of the given .lang file from the files beside it.
+        /// The running program's own language files, named after its assembly.
         /// </summary>
-        public Task Init(string languageFile) =>
-            Init(Path.GetDirectoryName(languageFile), Path.GetFileName(languageFile).Split('.')[0],
-                Path.GetFileName(languageFile).Split('.').Reverse().Skip(1).FirstOrDefault());
+        public Task Init(string language) =>
+            Init(Path.Combine(ApplicationHelper.GetApplicationPath(), "Languages"),
+                (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Name, language);
 
         private Task Init(string folder, string appName, string language)
         {

@@ -13,7 +13,7 @@ namespace AbLanguage.Model
         public string AssemblyName { get; set; }
         public string FilePath { get; set; }
         public string Translator { get; set; }
-        public string Version { get; set; }
+        public float Version { get; set; }
         public DateTime DateOfTranslation { get; set; }
 
         public CultureInfo CultureInfo => new CultureInfo(LanguageName ?? "");

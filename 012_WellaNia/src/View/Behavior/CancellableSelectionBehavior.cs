@@ -1,8 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using PritaNix.Controls.Dialogs.InternalMessageBox;
-using LordaNia.Model;
+using AbGui.Controls.Dialogs.InternalMessageBox;
+using AbLanguage.Model;
 
 namespace WellaNia.View.Behavior
 {

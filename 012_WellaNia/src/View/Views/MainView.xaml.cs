@@ -1,5 +1,8 @@
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
+using WellaNia.ViewModel.ViewModels;
 
 namespace WellaNia.View.Views
 {
@@ -11,7 +14,27 @@ namespace WellaNia.View.Views
 		public MainView()
 		{
 			InitializeComponent();
+			DataContextChanged += (s, e) =>
+			{
+				if (e.OldValue is INotifyPropertyChanged old) old.PropertyChanged -= ViewModel_PropertyChanged;
+				if (e.NewValue is INotifyPropertyChanged vm) vm.PropertyChanged += ViewModel_PropertyChanged;
+			};
 		}
+
+		/// <summary>
+		/// Each change of ShowLanguageSelectionDialog shows or hides the new-language dialog.
+		/// </summary>
+		private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			if (e.PropertyName == nameof(MainViewModel.ShowLanguageSelectionDialog))
+				ShowLanguageSelectionDialogM();
+		}
+
+		/// <summary>
+		/// A target text edited by the user marks the translation as changed.
+		/// </summary>
+		private void Target_SourceUpdated(object sender, DataTransferEventArgs e) =>
+			((MainViewModel)DataContext).TargetChangedCommand.Execute(null);
 
 		/// <summary>
 		/// The event bubbles, so an ancestor can handle it with AddHandler.

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Windows;
 using System.Windows.Input;
-using PritaNix.Controls.Dialogs.InternalMessageBox;
+using AbGui.Controls.Dialogs.InternalMessageBox;
 using WellaNia.ViewModel.ViewModels;
 
 namespace WellaNia.View.Windows
