@@ -20,8 +20,6 @@ namespace AbLog
 
         public static Log Instance => _instance ?? (_instance = new Log());
 
-        public string LogFilePath => _file;
-
         public void Startup(AppInformation appInformation, AbLogLevel level = AbLogLevel.Info)
         {
             var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),

@@ -2,9 +2,9 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography;
 using System.Linq;
 using ActiveProtect.Common;
+using ActiveProtect.Filesystem.Hash;
 using ScanService;
 
 namespace Security.Tests
@@ -30,16 +30,13 @@ namespace Security.Tests
             Configuration.ObrotiaActiveProtectUploadUrl = _server.ApiUrl + "?method=uploadFileToVirusTotal";
         }
 
-        public int Port => _server.Port;
-
         /// <summary>
         /// Adds the file's SHA-256 to one of the stand-in's lists (bad.txt, good.txt).
         /// </summary>
         public void List(string list, string path)
         {
-            using (var sha = SHA256.Create())
-                File.AppendAllText(Path.Combine(DataFolder, list),
-                    string.Concat(sha.ComputeHash(File.ReadAllBytes(path)).Select(b => b.ToString("x2"))) + "\n");
+            File.AppendAllText(Path.Combine(DataFolder, list),
+                string.Concat(Sha256Hash.GetHashForFile(path).Select(b => b.ToString("x2"))) + "\n");
         }
 
         public void Dispose() => _server.Stop();
