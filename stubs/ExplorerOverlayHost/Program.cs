@@ -27,8 +27,16 @@ namespace ExplorerOverlayHost
                 Console.WriteLine(handler.GetType().Name + ": priority " + priority + ", icon " + icon);
                 foreach (var path in paths)
                 {
-                    var member = handler.IsMemberOf(path, FILE_ATTRIBUTE.FILE_ATTRIBUTE_NORMAL) == 0;
-                    Console.WriteLine("  " + path + ": " + (member ? "overlay" : "no overlay"));
+                    // As Explorer does, a handler that throws counts as a failed call: no overlay.
+                    try
+                    {
+                        var member = handler.IsMemberOf(path, FILE_ATTRIBUTE.FILE_ATTRIBUTE_NORMAL) == 0;
+                        Console.WriteLine("  " + path + ": " + (member ? "overlay" : "no overlay"));
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine("  " + path + ": no overlay (" + e.GetType().Name + ": " + e.Message + ")");
+                    }
                 }
             }
         }

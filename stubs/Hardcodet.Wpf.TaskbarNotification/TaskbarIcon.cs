@@ -1,10 +1,11 @@
 // Stand-in for Hardcodet.Wpf.TaskbarNotification: the Windows notification area is a host that is
-// not here. TaskbarIcon holds its tooltip and context menu; a balloon tip is written to the trace;
+// not here. TaskbarIcon holds its icon, tooltip and context menu; a balloon tip is written to the trace;
 // a custom balloon is shown in a WPF popup at the bottom right of the work area and, after its
 // timeout, asked to close through BalloonClosing (a handler that marks it handled closes it itself).
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls.Primitives;
+using System.Windows.Media;
 using System.Windows.Threading;
 
 namespace Hardcodet.Wpf.TaskbarNotification
@@ -23,6 +24,8 @@ namespace Hardcodet.Wpf.TaskbarNotification
             "BalloonClosing", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(TaskbarIcon));
 
         public string ToolTipText { get; set; }
+
+        public ImageSource IconSource { get; set; }
 
         public static void AddBalloonClosingHandler(DependencyObject element, RoutedEventHandler handler) =>
             ((UIElement)element).AddHandler(BalloonClosingEvent, handler);

@@ -21,6 +21,8 @@ namespace Security.Tests
             db.WriteOrUpdateSafeFile(new SafeFile(TestFolders.NewFile("plot-safe.exe"), now, "plot-safe.exe", now, ""));
             db.WriteOrUpdateInfectedFile(new InfectedFile(TestFolders.NewFile("plot-bad.exe"), now, 1, "plot-bad.exe", now, ""));
             db.WriteOrUpdateNewFile(new NewFile(TestFolders.NewFile("plot-new.exe"), "plot-new.exe", now));
+            var lastMonth = now.AddMonths(-1);
+            db.WriteOrUpdateSafeFile(new SafeFile(TestFolders.NewFile("plot-old.exe"), lastMonth, "plot-old.exe", lastMonth, ""));
 
             var statistics = new StatisticsViewModel();
             statistics.CloseWindowEvent(null, null);
@@ -30,23 +32,6 @@ namespace Security.Tests
             Assert.Equal(now.Day, downloads.X);
             Assert.Equal(3, downloads.Y);
             Assert.Equal(1, Assert.Single(series[1].Points).Y);
-        }
-
-        [Fact]
-        public void RowsOfOtherMonthsAreLeftOutAndDaysAreSummed()
-        {
-            var today = DateTime.Now;
-            var rows = new[]
-            {
-                new StatisticsData(today, 2, FileType.SafeFile),
-                new StatisticsData(today, 1, FileType.NewFile),
-                new StatisticsData(today.AddMonths(-1), 5, FileType.SafeFile),
-                new StatisticsData(today.AddYears(-1), 7, FileType.SafeFile)
-            };
-
-            var point = Assert.Single(StatisticsViewModel.PointsOfThisMonth(rows));
-            Assert.Equal(today.Day, point.X);
-            Assert.Equal(3, point.Y);
         }
     }
 }

@@ -25,6 +25,8 @@ namespace ActiveProtect.View.Windows
         {
             InitializeComponent();
             Closing += OnWindowClosing;
+            // A second instance has only this window: it ends with it.
+            Closed += (sender, e) => { if (((App)Application.Current).secondProcess) Application.Current.Shutdown(); };
 
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
             DataContext = vm;

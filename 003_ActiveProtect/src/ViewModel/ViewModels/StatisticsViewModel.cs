@@ -40,7 +40,7 @@ namespace ActiveProtect.ViewModel.ViewModels
         /// <summary>
         /// One point per day of the current month: the day and the number of files of that day.
         /// </summary>
-        public static List<DataPoint> PointsOfThisMonth(IEnumerable<StatisticsData> rows) =>
+        private static List<DataPoint> PointsOfThisMonth(IEnumerable<StatisticsData> rows) =>
             rows.Where(row => row.DownloadDate.Year == DateTime.Now.Year && row.DownloadDate.Month == DateTime.Now.Month)
                 .GroupBy(row => row.DownloadDate.Day)
                 .OrderBy(day => day.Key)

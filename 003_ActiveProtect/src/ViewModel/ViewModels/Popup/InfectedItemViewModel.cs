@@ -1,8 +1,5 @@
-using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls.Primitives;
-using System.Windows.Input;
-using AbCommons.Commands;
 using ActiveProtect.Common.SqlModel;
 using ActiveProtect.View.PopUps;
 using Hardcodet.Wpf.TaskbarNotification;
@@ -17,13 +14,9 @@ namespace ActiveProtect.ViewModel.ViewModels.Popup
         public InfectedItemViewModel(InfectedFile file)
         {
             File = file;
-            OpenReportCommand = new RelayCommand(o => Process.Start(File.VirusTotalLink),
-                o => !string.IsNullOrEmpty(File.VirusTotalLink));
         }
 
         public InfectedFile File { get; }
-
-        public ICommand OpenReportCommand { get; }
 
         public void ShowView() =>
             ((TaskbarIcon)Application.Current.FindResource("NotifyIcon"))
