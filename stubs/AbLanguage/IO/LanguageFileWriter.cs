@@ -1,5 +1,6 @@
 // Stand-in for the maker's language library: writes a language file, a XAML resource dictionary
-// with the LanguageMeta entry (key "<AssemblyName>.LanguageMeta") and one string per key.
+// with the LanguageMeta entry (key "<AssemblyName>.LanguageMeta") and one string per key, its
+// whitespace preserved so that XAML reads it back unchanged.
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -31,7 +32,8 @@ namespace AbLanguage.IO
                     new XAttribute("Version", meta.Version.ToString(CultureInfo.InvariantCulture)),
                     new XAttribute("DateOfTranslation", meta.DateOfTranslation.ToString("s", CultureInfo.InvariantCulture))));
             foreach (var pair in values)
-                root.Add(new XElement(System + "String", new XAttribute(Xaml + "Key", pair.Key), pair.Value));
+                root.Add(new XElement(System + "String", new XAttribute(Xaml + "Key", pair.Key),
+                    new XAttribute(XNamespace.Xml + "space", "preserve"), pair.Value));
             Directory.CreateDirectory(Path.GetDirectoryName(meta.FilePath));
             root.Save(meta.FilePath);
             return meta.FilePath;

@@ -19,11 +19,11 @@ namespace AbLanguage.Model
         public CultureInfo CultureInfo => new CultureInfo(LanguageName ?? "");
 
         /// <summary>
-        /// Two metas are the same language of the same assembly.
+        /// Two metas are the same language; callers compare metas of one assembly's files.
         /// </summary>
         public override bool Equals(object obj) =>
-            obj is LanguageMeta other && other.LanguageName == LanguageName && other.AssemblyName == AssemblyName;
+            obj is LanguageMeta other && other.LanguageName == LanguageName;
 
-        public override int GetHashCode() => (LanguageName + "|" + AssemblyName).GetHashCode();
+        public override int GetHashCode() => (LanguageName ?? "").GetHashCode();
     }
 }

@@ -280,7 +280,7 @@ namespace WellaNia.ViewModel.ViewModels
 
 			if (this._languages[this.AppName].Select(p => p.LanguageMeta).Contains(languageMeta))
 			{
-				this.SetTargetLanguage(languageMeta);
+				this.SetTargetLanguage(this._languages[this.AppName].Select(p => p.LanguageMeta).First(languageMeta.Equals));
 			}
 			else
 			{
@@ -650,7 +650,7 @@ namespace WellaNia.ViewModel.ViewModels
 							eng = english.LanguageDictionary;
 						}
 
-						var rowsToSet = this.Rows.Where(p => p.Project.Equals(pair.Key)).ToList();
+						var rowsToSet = this.Rows.Where(p => pair.Key.Equals(p.Project)).ToList();
 
 						if (rowsToSet.Count > 0)
 						{
@@ -704,7 +704,7 @@ namespace WellaNia.ViewModel.ViewModels
 									dic = lang.LanguageDictionary;
 								}
 
-								var rowsToSet = this.Rows.Where(p => p.Project.Equals(lang.LanguageMeta.AssemblyName)).ToList();
+								var rowsToSet = this.Rows.Where(p => lang.LanguageMeta.AssemblyName.Equals(p.Project)).ToList();
 
 								if (rowsToSet.Count > 0)
 								{
@@ -798,7 +798,7 @@ namespace WellaNia.ViewModel.ViewModels
 
 		private void SaveOtherLangaugeFile(string assemblyName, LanguageMeta selectedMainLanguageMeta, ref List<string> filesToStore)
 		{
-			var result = this.Rows.Where(p => p.Project.Equals(assemblyName) && !string.IsNullOrEmpty(p.Target));
+			var result = this.Rows.Where(p => assemblyName.Equals(p.Project) && !string.IsNullOrEmpty(p.Target));
 
 			var dictionary = result.ToDictionary(p => p.Key, s => s.Target);
 			var activeLanguage = this._languages[assemblyName].Find(p => p.LanguageMeta.CultureInfo.Equals(selectedMainLanguageMeta.CultureInfo));
