@@ -68,12 +68,17 @@ namespace DraneRia.Core
         }
 
         /// <summary>
-        /// Passes the item's stop on, then takes the manager's state from its items: an error or a
-        /// missing file ends it; once all are finished it raises Stopped as itself.
+        /// Passes the item's stop on while the manager is downloading, then takes the manager's
+        /// state from its items: an item that ends with an error or a missing file ends the
+        /// download before its stop would be passed on; once all are finished it raises Stopped
+        /// as itself.
         /// </summary>
         private void Item_Stopped(IDownloadItem sender, EventArgs e)
         {
-            Stopped?.Invoke(sender, e);
+            if (sender.State.State == DownloadState.NotFound || sender.State.State == DownloadState.Error)
+                _isInDownloadMode = false;
+            if (_isInDownloadMode)
+                Stopped?.Invoke(sender, e);
             var items = DownloadItems.ToList();
             if (items.Any(item => item.State.State == DownloadState.NotFound))
                 State.State = DownloadState.NotFound;
