@@ -46,12 +46,16 @@ namespace ActiveProtect.Filesystem
 
             if (result.ElementAt(0) && result.ElementAt(1) && result.ElementAt(2))
             {
+                reg.Close();
                 return;
             }
             // If any handler is missing and write access was not requested, the method throws
             // rather than installing without write access.
             if (!read)
+            {
+                reg.Close();
                 throw new WindowsUser.InsufficientPermissionExeption("Need root access for this");
+            }
 
 		    string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\srm.exe" ;
             AbLog.Log.Instance.Info("Path to srm.exe: " + path);
@@ -67,7 +71,7 @@ namespace ActiveProtect.Filesystem
 		    subkeys = reg.GetSubKeyNames();
             AbLog.Log.Instance.Info("shellExec done");
             MoveEntriesToTop(subkeys, reg);
-           
+            reg.Close();
 		}
 
 	    /// <summary>
@@ -233,18 +237,23 @@ namespace ActiveProtect.Filesystem
 			var reg = Registry.ClassesRoot.OpenSubKey(@"*\shell", isAdmin);
 			// The entry is matched by substring. It returns false when the entry already exists
 			// and true only when it was created just now.
-			if (reg.GetSubKeyNames().Any(value => value.Contains("Scan with ActiveProtect")))
-				return false;
-			if (!isAdmin)
-				throw new WindowsUser.InsufficientPermissionExeption("Need root access for this");
-			reg.CreateSubKey("Scan with ActiveProtect");
+			using (reg)
+			{
+				if (reg.GetSubKeyNames().Any(value => value.Contains("Scan with ActiveProtect")))
+					return false;
+				if (!isAdmin)
+					throw new WindowsUser.InsufficientPermissionExeption("Need root access for this");
+				reg.CreateSubKey("Scan with ActiveProtect").Close();
+			}
 			reg = Registry.ClassesRoot.OpenSubKey(@"*\shell\Scan with ActiveProtect", true);
-			reg.CreateSubKey("command");
+			reg.CreateSubKey("command").Close();
+			reg.Close();
 			reg = Registry.ClassesRoot.OpenSubKey(@"*\shell\Scan with ActiveProtect\command", true);
 			// The empty value name sets the key's default value, which Explorer runs as the
-			// command. The %1 in quotes stands for the selected file's path, so paths with spaces
+			// command. The program path and the %1 are each in quotes, so paths with spaces
 			// still work.
-			reg.SetValue("", Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\ActiveProtect.exe ""%1""");
+			reg.SetValue("", "\"" + Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\ActiveProtect.exe"" ""%1""");
+			reg.Close();
 			return true;
 		}
 
@@ -273,12 +282,10 @@ namespace ActiveProtect.Filesystem
 		private bool CopyKey(RegistryKey parentKey, string keyNameToCopy, string newKeyName)
 		{
 			//Create new key
-			var destinationKey = parentKey.CreateSubKey(newKeyName);
-
+			using (var destinationKey = parentKey.CreateSubKey(newKeyName))
 			//Open the sourceKey we are copying from
-			var sourceKey = parentKey.OpenSubKey(keyNameToCopy);
-
-			RecurseCopyKey(sourceKey, destinationKey);
+			using (var sourceKey = parentKey.OpenSubKey(keyNameToCopy))
+				RecurseCopyKey(sourceKey, destinationKey);
 			return true;
 		}
 
@@ -292,9 +299,8 @@ namespace ActiveProtect.Filesystem
 			//copy all the values
 			foreach (var valueName in sourceKey.GetValueNames())
 			{
-				// GetValue expands REG_EXPAND_SZ strings by default, so the copy holds the
-				// expanded text but is still tagged with the expand kind.
-				var objValue = sourceKey.GetValue(valueName);
+				// REG_EXPAND_SZ strings are copied as stored, not expanded.
+				var objValue = sourceKey.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
 				var valKind = sourceKey.GetValueKind(valueName);
 				destinationKey.SetValue(valueName, objValue, valKind);
 			}
@@ -305,9 +311,9 @@ namespace ActiveProtect.Filesystem
 			//Loop
 			foreach (var sourceSubKeyName in sourceKey.GetSubKeyNames())
 			{
-				var sourceSubKey = sourceKey.OpenSubKey(sourceSubKeyName);
-				var destSubKey = destinationKey.CreateSubKey(sourceSubKeyName);
-				RecurseCopyKey(sourceSubKey, destSubKey);
+				using (var sourceSubKey = sourceKey.OpenSubKey(sourceSubKeyName))
+				using (var destSubKey = destinationKey.CreateSubKey(sourceSubKeyName))
+					RecurseCopyKey(sourceSubKey, destSubKey);
 			}
 		}
 
@@ -333,8 +339,8 @@ namespace ActiveProtect.Filesystem
 			if (!checkedValue) //add file to autostart
 			{
 				string location = applicationPath;
-				p.StartInfo.Arguments = "true " + location+ @"\ActiveProtect.exe";
-				AbLog.Log.Instance.Info("p.StartInfo.Arguments  -> true "+ location + @"\ActiveProtect.exe");
+				p.StartInfo.Arguments = "true \"" + location+ @"\ActiveProtect.exe""";
+				AbLog.Log.Instance.Info("p.StartInfo.Arguments  -> " + p.StartInfo.Arguments);
 			}
 			else //remove file from autostart
 			{

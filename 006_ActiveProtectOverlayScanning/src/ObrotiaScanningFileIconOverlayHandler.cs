@@ -34,28 +34,35 @@ namespace ActiveProtect.Overlay.Scanning
         protected override bool CanShowOverlay(string path, FILE_ATTRIBUTE attributes)
         {
             // Read for every path Explorer asks about, so each check opens and scans the whole
-            // list again. The file must exist; if it is missing or locked, the open throws rather
-            // than returning false.
-            using (FileStream fileStream = new FileStream(Path.Combine(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Obrotia"), "ActiveProtect"), "scanning.cry"), FileMode.Open, FileAccess.Read))
+            // list again. If the file is missing or locked, there is no overlay.
+            try
             {
-                using (StreamReader data = new StreamReader(fileStream))
+                using (FileStream fileStream = new FileStream(Path.Combine(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Obrotia"), "ActiveProtect"), "scanning.cry"), FileMode.Open, FileAccess.Read))
                 {
-                    //while there are lines to be read
-                    while (!data.EndOfStream)
+                    using (StreamReader data = new StreamReader(fileStream))
                     {
-                        //read the current line
-                        var line = data.ReadLine();
-
-                        // ReadLine returns null only at end of stream, which EndOfStream already
-                        // guards, so this check never skips a real line.
-                        if (line != null)
+                        //while there are lines to be read
+                        while (!data.EndOfStream)
                         {
-                            // Equals is ordinal and case-sensitive, so a listed path must match
-                            // Explorer's spelling and casing exactly, with no trailing spaces.
-                            if (line.Equals(path)) return true;
+                            //read the current line
+                            var line = data.ReadLine();
+
+                            // ReadLine returns null only at end of stream, which EndOfStream already
+                            // guards, so this check never skips a real line.
+                            if (line != null)
+                            {
+                                // Equals is ordinal and case-sensitive, so a listed path must match
+                                // Explorer's spelling and casing exactly, with no trailing spaces.
+                                if (line.Equals(path)) return true;
+                            }
                         }
                     }
                 }
+            }
+            catch (IOException)
+            {
+                // no list file yet, or it cannot be read now: no overlay
+                return false;
             }
             // An empty list file means no file is ever marked.
             return false;

@@ -20,23 +20,31 @@ namespace ActiveProtect.Overlay.Scanned
         protected override bool CanShowOverlay(string path, SharpShell.Interop.FILE_ATTRIBUTE attributes)
         {
             // The list is reopened on every call. FileMode.Open requires the file to exist rather
-            // than creating it.
-            using (FileStream fs = new FileStream(Path.Combine(Path.Combine((Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Obrotia")), "ActiveProtect"), "scanned.cry"), FileMode.Open, FileAccess.Read))
+            // than creating it; without it there is no overlay.
+            try
             {
-                using (StreamReader reader = new StreamReader(fs))
+                using (FileStream fs = new FileStream(Path.Combine(Path.Combine((Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Obrotia")), "ActiveProtect"), "scanned.cry"), FileMode.Open, FileAccess.Read))
                 {
-                    // Reading stops at the first matching line.
-                    while (!reader.EndOfStream)
+                    using (StreamReader reader = new StreamReader(fs))
                     {
-                        string line = reader.ReadLine();
-                        // Equals is an exact, case-sensitive comparison, so a listed path
-                        // differing only in letter case or trailing spaces gets no overlay.
-                        if (line != null && line.Equals(path))
+                        // Reading stops at the first matching line.
+                        while (!reader.EndOfStream)
                         {
-                            return true;
+                            string line = reader.ReadLine();
+                            // Equals is an exact, case-sensitive comparison, so a listed path
+                            // differing only in letter case or trailing spaces gets no overlay.
+                            if (line != null && line.Equals(path))
+                            {
+                                return true;
+                            }
                         }
                     }
                 }
+            }
+            catch (IOException)
+            {
+                // no list file yet, or it cannot be read now: no overlay
+                return false;
             }
             return false;
         }

@@ -31,28 +31,35 @@ namespace ActiveProtect.Overlay.Hit
         protected override bool CanShowOverlay(string path, FILE_ATTRIBUTE attributes)
         {
             // Explorer calls this for every path it displays, so the list file is reopened and
-            // scanned each time. If the file or folder is missing, the FileStream constructor
-            // throws, because nothing here catches it.
-            using (var fileStream = new FileStream(
-                Path.Combine(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), @"Obrotia\ActiveProtect"),
-                @"infected.cry"),
-                FileMode.Open, FileAccess.Read))
+            // scanned each time. If the file or folder is missing, there is no overlay.
+            try
             {
-                // read each listed path from the stream and compare it with the given path
-                using (var streamReader = new StreamReader(fileStream))
+                using (var fileStream = new FileStream(
+                    Path.Combine(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), @"Obrotia\ActiveProtect"),
+                    @"infected.cry"),
+                    FileMode.Open, FileAccess.Read))
                 {
-                    while (!streamReader.EndOfStream)
+                    // read each listed path from the stream and compare it with the given path
+                    using (var streamReader = new StreamReader(fileStream))
                     {
-                        var line = streamReader.ReadLine();
-                        // The match is exact and ordinal, so any difference in letter case,
-                        // separators or trailing spaces between the listed line and Explorer's
-                        // path means no overlay.
-                        if ((line != null) && line.Equals(path))
+                        while (!streamReader.EndOfStream)
                         {
-                            return true;
+                            var line = streamReader.ReadLine();
+                            // The match is exact and ordinal, so any difference in letter case,
+                            // separators or trailing spaces between the listed line and Explorer's
+                            // path means no overlay.
+                            if ((line != null) && line.Equals(path))
+                            {
+                                return true;
+                            }
                         }
                     }
                 }
+            }
+            catch (IOException)
+            {
+                // no list file yet, or it cannot be read now: no overlay
+                return false;
             }
             // Reached on an empty list or when no line matches.
             return false;

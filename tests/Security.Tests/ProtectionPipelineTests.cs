@@ -138,6 +138,28 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ProbablyCleanFileWhoseCheckFailsStaysQueued()
+        {
+            var scanUrl = Configuration.ObrotiaActiveProtectScanUrl;
+            var file = TestFolders.NewFile("failing-check.exe");
+            var record = new NewFile(file, "failing-check.exe", DateTime.Now);
+            record.Id = SqLiteAccess.Instance.WriteOrUpdateNewFile(record);
+            FileQueue.Instance.ProbablyClean.Enqueue(new FsOperation(file, record));
+            Configuration.ObrotiaActiveProtectScanUrl = "unknown-scheme://scan/";
+            QueueChecker checker = null;
+            try
+            {
+                checker = new QueueChecker(new Recorder<InfectedFile>(), new Recorder<IScannFile>(), "1.0", false);
+                Assert.Contains(FileQueue.Instance.ProbablyClean.ToArray(), op => op.Path == file);
+            }
+            finally
+            {
+                Configuration.ObrotiaActiveProtectScanUrl = scanUrl;
+                checker?.KillAllScannningThreads();
+            }
+        }
+
+        [Fact]
         public void WatcherIgnoresTemporaryFilesQueuesArchivesAndStoresOtherFilesAsSafe()
         {
             var folder = WatchedFolder();
@@ -158,6 +180,15 @@ namespace Security.Tests
                 var cut = Path.Combine(folder, "movie.zip");
                 WaitFor(() => Paths(SqLiteAccess.Instance.SelectNewFiles()).Contains(cut), "the cut .partial name");
                 Assert.Null(SqLiteAccess.Instance.GetGetFileByPath(temporary));
+
+                // A download deleted while still being written ends the wait for it.
+                var cancelled = Path.Combine(folder, "cancelled.zip");
+                using (new FileStream(cancelled, FileMode.CreateNew, FileAccess.ReadWrite, FileShare.Delete))
+                {
+                    Thread.Sleep(1500);
+                    File.Delete(cancelled);
+                }
+                WaitFor(() => Paths(SqLiteAccess.Instance.SelectNewFiles()).Contains(cancelled), "the end of the wait");
             }
             finally
             {

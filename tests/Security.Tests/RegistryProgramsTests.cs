@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using ActiveProtect.Filesystem;
+using ActiveProtect.Filesystem.Shell;
 using ActiveProtect.Filesystem.WindowsUser;
 using Microsoft.Win32;
 using Microsoft.Win32.TaskScheduler;
@@ -87,7 +88,25 @@ namespace Security.Tests
             foreach (var handler in Handlers)
                 Assert.Contains(handler.ToLowerInvariant(), OverlayEntries());
             Assert.True(File.Exists(Path.Combine(_bin, "..", "tmp", "install.bat")));
-            Assert.EndsWith("ActiveProtect.exe \"%1\"", ContextMenuCommand());
+            Assert.StartsWith("\"" + _bin, ContextMenuCommand());
+            Assert.EndsWith("ActiveProtect.exe\" \"%1\"", ContextMenuCommand());
+        }
+
+        [Fact]
+        public void ShellCommandWritingMoreThanAPipeHoldsEnds()
+        {
+            var repository = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(repository, "stubs", "cmd") + ":" + path);
+            try
+            {
+                var command = System.Threading.Tasks.Task.Run(() => new ShellExecutionHelper().ExecuteCommand("seq 1 100000"));
+                Assert.True(command.Wait(TimeSpan.FromSeconds(30)), "the command did not end");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
@@ -32,6 +33,10 @@ namespace ActiveProtect.Filesystem.Checker
 
         private readonly Thread _reScanThread;
 
+        private readonly Timer _probablyCleanReScanTimer = new Timer();
+
+        private readonly Timer _reScanTimer = new Timer();
+
         /// <summary>
         /// Interface to communicate with the webservice
         /// </summary>
@@ -55,16 +60,14 @@ namespace ActiveProtect.Filesystem.Checker
             _newFileQueueThread.SetApartmentState(ApartmentState.STA);
             _newFileQueueThread.Start();
 
-            Timer probablyCleanReScanTimer = new Timer();
-            probablyCleanReScanTimer.Elapsed += CheckProbablyCleanFileQueue;
-            probablyCleanReScanTimer.Interval = (new TimeSpan(0,0,3,30)).TotalMilliseconds;
-            probablyCleanReScanTimer.Enabled = true;
+            _probablyCleanReScanTimer.Elapsed += CheckProbablyCleanFileQueue;
+            _probablyCleanReScanTimer.Interval = (new TimeSpan(0,0,3,30)).TotalMilliseconds;
+            _probablyCleanReScanTimer.Enabled = true;
             CheckProbablyCleanFileQueue(null, null);
 
-            Timer reScanTimer = new Timer();
-            reScanTimer.Elapsed += RescanFiles;
-            reScanTimer.Interval = (new TimeSpan(0, 2, 0, 0)).TotalMilliseconds;
-            reScanTimer.Enabled = true;
+            _reScanTimer.Elapsed += RescanFiles;
+            _reScanTimer.Interval = (new TimeSpan(0, 2, 0, 0)).TotalMilliseconds;
+            _reScanTimer.Enabled = true;
 
             Task.Run(() => RescanFiles(null,null));
         }
@@ -146,6 +149,9 @@ namespace ActiveProtect.Filesystem.Checker
                     var vresult = _virusTotal.CheckFile(infectedFile.Path);
                     if (vresult.status.Equals(WebserviceResultStatus.Infected))
                     {
+                        infectedFile.NumberOfScans++;
+                        infectedFile.LastChecked = DateTime.Now;
+                        SqLiteAccess.Instance.UpdateInfectedFile(infectedFile);
                         continue;
                     }
                     if (vresult.status.Equals(WebserviceResultStatus.Clean))
@@ -169,7 +175,7 @@ namespace ActiveProtect.Filesystem.Checker
 
         private void CheckProbablyCleanFileQueue(object sender, ElapsedEventArgs elapsedEventArgs)
         { 
-            for (int i = 0; i < FileQueue.Instance.ProbablyClean.Count; i++)
+            for (int i = 0, count = FileQueue.Instance.ProbablyClean.Count; i < count; i++)
             {
                 FsOperation top = FileQueue.Instance.ProbablyClean.Dequeue();
                 if (!File.Exists(top.Path))
@@ -196,13 +202,23 @@ namespace ActiveProtect.Filesystem.Checker
                 }
 
                 //upload file to VirusTotal
-                vresult = _virusTotal.CheckFile(top.Path);
+                try
+                {
+                    vresult = _virusTotal.CheckFile(top.Path);
+                }
+                catch (Exception)
+                {
+                    // checked again in the next pass
+                    FileQueue.Instance.ProbablyClean.Enqueue(top);
+                    continue;
+                }
                 EvaluateResult(vresult, FileType.NewFile, top.File);
             }
         }
 
         /// <summary>
         /// checks if file is singed by Alnetor or Fabrikam with a certificate that chains to a trusted root
+        /// and a signature that is valid over the file's content
         /// </summary>
         /// <param name="path"></param>
         /// <returns>true if the file is signed else false</returns>
@@ -210,6 +226,10 @@ namespace ActiveProtect.Filesystem.Checker
         {
             try
             {
+                if (!SignatureIsValid(path))
+                {
+                    return false;
+                }
                 X509Certificate2 certificate = new X509Certificate2(X509Certificate.CreateFromSignedFile(path));
                 X509Chain chain = new X509Chain();
                 chain.ChainPolicy.ApplicationPolicy.Add(new Oid("1.3.6.1.5.5.7.3.3"));
@@ -225,11 +245,61 @@ namespace ActiveProtect.Filesystem.Checker
             }
         }
 
+        private static readonly Guid VerifyActionGenericVerifyV2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private class WinTrustFileInfo
+        {
+            public int Size = Marshal.SizeOf(typeof(WinTrustFileInfo));
+            public string FilePath;
+            public IntPtr File = IntPtr.Zero;
+            public IntPtr KnownSubject = IntPtr.Zero;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private class WinTrustData
+        {
+            public int Size = Marshal.SizeOf(typeof(WinTrustData));
+            public IntPtr PolicyCallbackData = IntPtr.Zero;
+            public IntPtr SipClientData = IntPtr.Zero;
+            public int UiChoice = 2; // WTD_UI_NONE
+            public int RevocationChecks = 0; // WTD_REVOKE_NONE
+            public int UnionChoice = 1; // WTD_CHOICE_FILE
+            public IntPtr FileInfo;
+            public int StateAction = 0; // WTD_STATEACTION_IGNORE
+            public IntPtr StateData = IntPtr.Zero;
+            public IntPtr UrlReference = IntPtr.Zero;
+            public int ProvFlags = 0;
+            public int UiContext = 0;
+            public IntPtr SignatureSettings = IntPtr.Zero;
+        }
+
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+        private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid action, WinTrustData data);
+
+        /// <summary>
+        /// verifies the file's Authenticode signature over its content (WinVerifyTrust)
+        /// </summary>
+        private static bool SignatureIsValid(string path)
+        {
+            var fileInfo = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WinTrustFileInfo)));
+            Marshal.StructureToPtr(new WinTrustFileInfo { FilePath = path }, fileInfo, false);
+            try
+            {
+                return WinVerifyTrust(IntPtr.Zero, VerifyActionGenericVerifyV2, new WinTrustData { FileInfo = fileInfo }) == 0;
+            }
+            finally
+            {
+                Marshal.DestroyStructure(fileInfo, typeof(WinTrustFileInfo));
+                Marshal.FreeHGlobal(fileInfo);
+            }
+        }
+
         private void CheckNewFileQueue()
         {
             while (true)
             {
-                for (int i = 0; i < FileQueue.Instance.NewFileQueue.Count; i++)
+                for (int i = 0, count = FileQueue.Instance.NewFileQueue.Count; i < count; i++)
                 {
                     FsOperation top = FileQueue.Instance.NewFileQueue.Dequeue();
                     if (!File.Exists(top.Path))
@@ -382,8 +452,8 @@ namespace ActiveProtect.Filesystem.Checker
 
                 try
                 {
-                    // filesize larger than x kByte?
-                    if (new FileInfo(nf.Path).Length/1024 > 1024)
+                    // filesize not larger than x kByte?
+                    if (new FileInfo(nf.Path).Length/1024 <= 1024)
                     {
                         //upload to VirusTotal
                         _virusTotal.UploadFile(nf.Path);
@@ -426,6 +496,8 @@ namespace ActiveProtect.Filesystem.Checker
         public void KillAllScannningThreads()
         {
             _newFileQueueThread.Abort();
+            _probablyCleanReScanTimer.Dispose();
+            _reScanTimer.Dispose();
             if (_reScanThread != null) _reScanThread.Abort();
             if (_probablyCleanFileQueueThread != null) _probablyCleanFileQueueThread.Abort();
         }

@@ -20,12 +20,12 @@ namespace ActiveProtect.Filesystem.Shell
 
             if (process == null)
                 return;
-            // Waiting before reading the redirected streams can hang if the child fills a pipe
-            // buffer.
-            process.WaitForExit();
-
+            // Both redirected streams are read before waiting, so a child that fills a pipe
+            // buffer does not hang.
+            var errorTask = process.StandardError.ReadToEndAsync();
             var output = process.StandardOutput.ReadToEnd();
-            var error = process.StandardError.ReadToEnd();
+            var error = errorTask.Result;
+            process.WaitForExit();
             var exitCode = process.ExitCode;
             Log.Instance.Info("Creating shell extions for overlays: ");
             Log.Instance.Info("command>>" + command);

@@ -14,11 +14,8 @@ namespace ActiveProtect.Filesystem.Watcher
     public class DirectoryWatcher
     {
         private FileSystemWatcher _watcher;
+        private CancellationTokenSource _polling;
         private readonly string _path;
-        /// <summary>
-        /// ShouldFileBeScanned matches by substring, so an extension such as "x" or "oc" also
-        /// counts as one to scan.
-        /// </summary>
         private List<string> FilesToScan = new List<string>(new[] { "zip", "docx", "doc", "docm", "pdf", "rar", "tar", "scr", "apk", "xls", "xlsx", "ppt", "pptx", "exe", "msi", "dmg", "vcs", "odt", "ods", "odp", "odg", "partial" });
         private List<string> FilesToIgnore = new List<string>(new[] { "tmp", "crdownload", "part" });
         private List<string> MsOfficeExtensions = new List<string>(new[] { "docx", "xlsx", "pptx" });
@@ -39,15 +36,18 @@ namespace ActiveProtect.Filesystem.Watcher
             _watcher.EnableRaisingEvents = true;
             Log.Instance.Info($"Waiting for files on {_path}");
             // The polling loop runs alongside the watcher to catch files the Changed event misses.
-            // Such a file can be handled twice.
+            // Such a file can be handled twice. Stop ends it.
+            _polling = new CancellationTokenSource();
+            var token = _polling.Token;
             Task.Factory.StartNew(() =>
             {
-                CheckFolderForNewFiles(_path);
+                CheckFolderForNewFiles(_path, token);
             });
         }
 
         public void Stop()
         {
+            _polling.Cancel();
             _watcher.EnableRaisingEvents = false;
             _watcher.Dispose();
         }
@@ -78,17 +78,15 @@ namespace ActiveProtect.Filesystem.Watcher
                     }
                 }
                 Log.Instance.Info($"Found new file {e.Name}");
-                // Office files get their own wait task here, and they may also start a second one
-                // in the scan branch below.
+                // Office files get their own wait task here (it also serves their hidden "~$" lock
+                // files), so the scan branch below starts none for them.
                 if (MsOfficeExtensions.Contains(extension.Replace(".", "")))
                     Task.Factory.StartNew(() =>
                     {
                         WaitForFinishAsync(e);
                     });
-                // The FileInfo is built from the bare name, so it resolves against the working
-                // directory. Because equality is used, it matches only when Hidden is the single
-                // attribute set.
-                if (new FileInfo(e.Name).Attributes == FileAttributes.Hidden)
+                // Because equality is used, it matches only when Hidden is the single attribute set.
+                if (new FileInfo(e.FullPath).Attributes == FileAttributes.Hidden)
                     return;
                 if (!ShouldFileBeScanned(extension))
                 {
@@ -121,7 +119,7 @@ namespace ActiveProtect.Filesystem.Watcher
                         return;
                     }
                 }
-                else
+                else if (!MsOfficeExtensions.Contains(extension.Replace(".", "")))
                 {
                     Task.Factory.StartNew(() =>
                     {
@@ -144,12 +142,14 @@ namespace ActiveProtect.Filesystem.Watcher
                 Log.Instance.Info("Waiting for new files");
         }
 
-        private  void CheckFolderForNewFiles(string path)
+        private  void CheckFolderForNewFiles(string path, CancellationToken token)
         {
             var actualContent = Directory.GetFiles(path).ToList();
-            while (true)
+            while (!token.IsCancellationRequested)
             {
                 Thread.Sleep(1000);
+                if (token.IsCancellationRequested)
+                    return;
                 var newContent = Directory.GetFiles(path).ToList();
 
                 if (actualContent.Count != newContent.Count)
@@ -174,15 +174,16 @@ namespace ActiveProtect.Filesystem.Watcher
         private async void WaitForFinishAsync(FileSystemEventArgs e)
         {
             var fullPath = e.FullPath;
+            var stored = false;
             try{
-                await WaitForCompleteCopy(e);
+                stored = await WaitForCompleteCopy(e);
             }
             catch (UnauthorizedAccessException)
             {
             }
-            // Office documents are already stored inside WaitForCompleteCopy, so this check keeps
-            // them from being stored twice.
-            if (!MsOfficeExtensions.Contains(Path.GetExtension(e.Name).Replace(".", "")))
+            // WaitForCompleteCopy stores the file once it is complete; only a file it could not
+            // open is stored here, and an Office document not even then.
+            if (!stored && !MsOfficeExtensions.Contains(Path.GetExtension(e.Name).Replace(".", "")))
             {
                 StoreNewFile(fullPath, e.Name);
             }
@@ -199,10 +200,11 @@ namespace ActiveProtect.Filesystem.Watcher
             {
                 newFile.Id = SqLiteAccess.Instance.WriteOrUpdateNewFile(newFile);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 // If the database write fails, the file is not queued, so the database and the
                 // queue stay in step.
+                Log.Instance.Error(ex);
                 return;
             }
            
@@ -248,8 +250,6 @@ namespace ActiveProtect.Filesystem.Watcher
                 }
                 return true;
             }
-            // A file that does not exist also counts as locked here, so a file deleted
-            // mid-download keeps this loop going with no limit.
             while (IsFileLocked(finfo))
             {
                 Console.WriteLine(e.Name + ": Copyprocess ongoing");
@@ -265,7 +265,7 @@ namespace ActiveProtect.Filesystem.Watcher
         {
             foreach (var fileExtension in FilesToScan)
             {
-                if (fileExtension.ToLower().Contains(extension.ToLower().Replace(".", "")))
+                if (fileExtension.ToLower().Equals(extension.ToLower().Replace(".", "")))
                     return true;
             }
             return false;
@@ -281,12 +281,20 @@ namespace ActiveProtect.Filesystem.Watcher
                 // open.
                 stream = file.Open(FileMode.Open, FileAccess.ReadWrite, FileShare.None);
             }
+            catch (FileNotFoundException)
+            {
+                //the file no longer exists: there is nothing to wait for
+                return false;
+            }
+            catch (DirectoryNotFoundException)
+            {
+                return false;
+            }
             catch (IOException)
             {
                 //the file is unavailable because it is:
                 //still being written to
                 //or being processed by another thread
-                //or does not exist (has already been processed)
                 return true;
             }
             finally
