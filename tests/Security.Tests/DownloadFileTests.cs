@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Text;
+using DraneRia.Core;
 using DraneRia.Data;
 using DraneRia.FileHandler;
 using Xunit;
@@ -43,6 +45,31 @@ namespace Security.Tests
             Assert.False(File.Exists(data.FileDestination + ".part"));
             Assert.Equal("first second", File.ReadAllText(data.FileDestination));
             Assert.True(handler.IsFinished(new DownloadItemState()));
+        }
+
+        private static T SavedAndLoaded<T>(T value)
+        {
+            var serializer = new DataContractSerializer(typeof(T));
+            using (var stream = new MemoryStream())
+            {
+                serializer.WriteObject(stream, value);
+                stream.Position = 0;
+                return (T)serializer.ReadObject(stream);
+            }
+        }
+
+        [Fact]
+        public void SavedDownloadComesBackWithItsStateAndPartFile()
+        {
+            var state = new DownloadItemState();
+            state.ChangeWithoutNotification(DownloadState.Finished, 5, 5);
+            Assert.Equal(DownloadState.Finished, SavedAndLoaded(state).State);
+
+            var data = SavedAndLoaded(new DownloadItemData(new Uri("http://downloads.example/files/saved.exe"), _folder));
+            var moved = Path.Combine(_folder, "moved", "saved.exe");
+            data.CreateFileHandler().MoveDownloadFile(moved);
+            Assert.True(File.Exists(moved + ".part"));
+            Assert.False(File.Exists(moved));
         }
 
         [Fact]

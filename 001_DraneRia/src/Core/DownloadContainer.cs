@@ -42,8 +42,8 @@ namespace DraneRia.Core
 
         void DownloadContainer_Stopped(IDownloadItem sender, EventArgs e)
         {
-            // if we are checking out containter
-            if (DownloadItems.Count() == 1)
+            // if we are checking out containter (only a list file that was downloaded whole is parsed)
+            if (DownloadItems.Count() == 1 && DownloadItems[0].State.State == DownloadState.Finished)
             {
                 // Adding the parts here, while sequential mode's handler is also subscribed, lets
                 // the next DownloadAsync pick them up.

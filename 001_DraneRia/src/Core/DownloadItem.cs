@@ -54,12 +54,11 @@ namespace DraneRia.Core
 
         public void DownloadAsync()
         {
-            // A new source on every call, so Stop cancels only the most recent run.
-            CancellationTokenSource = new CancellationTokenSource();
             // A finished task is replaced so the item can be started again; a running one is
-            // reused.
+            // reused, with the source that Stop cancels.
             if (_downloadThread == null || _downloadThread.IsCompleted)
             {
+                CancellationTokenSource = new CancellationTokenSource();
                 _downloadThread = new Task(() => { _downloadHandler.Download(DownloadData, State, CancellationTokenSource.Token); });
                 // The continuation runs after success, failure and cancellation alike.
                 _downloadThread.ContinueWith((_) => 

@@ -13,7 +13,7 @@ namespace DraneRia.Data
     [DataContract()]
     public class DownloadItemState : System.ComponentModel.INotifyPropertyChanged
     {
-        [EnumMember()]
+        [DataMember()]
         private DownloadState _state;
         [DataMember()]
         bool _resumable;

@@ -42,7 +42,7 @@ namespace DraneRia.FileHandler
                 return fileSize;
             }
         }
-        string _whileDownloadingExtension = ".part";
+        const string _whileDownloadingExtension = ".part";
 
         /// <summary>
         /// newFile true picks a free "(n)" name; false deletes existing files at the path.

@@ -50,15 +50,14 @@ namespace DraneRia.ProtocolHandler
 
         public void Download(DownloadItemData downloadData, DownloadItemState state, CancellationToken cancelToken)
         {
-            // Raises the host connection limit for this transfer; the finally block lowers it
-            // again on every attempt.
-            AddToConnectionLimit(downloadData.DownloadLocation, 1);
-
             state.State = DownloadState.Connecting;
             HttpWebResponse response = null;
             var currentRetry = 0;
             do
             {
+                // Raises the host connection limit for this attempt; the finally block lowers it
+                // again.
+                AddToConnectionLimit(downloadData.DownloadLocation, 1);
 
                 try
                 {
@@ -72,6 +71,12 @@ namespace DraneRia.ProtocolHandler
                 }
                 catch (WebException ex)
                 {
+                    ex.Response?.Close();
+                    if ((ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.NotFound)
+                    {
+                        state.State = DownloadState.NotFound;
+                        break;
+                    }
                     // A web error retries only if state ends as Error, so a cancelled transfer
                     // becomes Stopped and leaves the loop.
                     state.State = (cancelToken.IsCancellationRequested ? DownloadState.Stopped : DownloadState.Error);
@@ -92,8 +97,6 @@ namespace DraneRia.ProtocolHandler
                 {
                     if (response != null)
                         response.Close();
-                    // Runs once per attempt although the limit was raised once before the loop, so
-                    // each retry lowers it further, floored at 2.
                     AddToConnectionLimit(downloadData.DownloadLocation, -1);
                 }
             } while (currentRetry < _settings.MaxErrors && state.State == DownloadState.Error);
@@ -118,35 +121,44 @@ namespace DraneRia.ProtocolHandler
             // Case-insensitive comparison; any Accept-Ranges value other than "bytes" makes the
             // download start over from zero.
             state.Resumable = (string.Compare(response.Headers["Accept-Ranges"], "bytes", true) == 0);
-            state.ContentSize = response.ContentLength;
 
             var downloadFileHandler = downloadData.CreateFileHandler();
-            state.DownloadedBytes = downloadFileHandler.GetAlreadyDownloadedSize();
-
-            // delete and create local file, if remote file is different 
-            if (downloadFileHandler.IsAlreadyStarted())
+            try
             {
-                // State.ContentSize was just set from this same HEAD response, so the comparison
-                // uses the fresh remote length.
-                if (IsSameFile(state, response))
+                state.DownloadedBytes = downloadFileHandler.GetAlreadyDownloadedSize();
+
+                // delete and create local file, if remote file is different 
+                if (downloadFileHandler.IsAlreadyStarted())
                 {
-                    // first check if download is already finished, because whileDownload file exists
-                    if (downloadFileHandler.IsFinished(state))
+                    // State.ContentSize is still the size the local data was downloaded with, so the
+                    // comparison is with the fresh remote length.
+                    if (IsSameFile(state, response))
                     {
-                        state.State = DownloadState.Finished;
-                        state.DownloadedBytes = downloadFileHandler.FileSize;
-                        // nothing more to do
-                        return null;
+                        // first check if download is already finished, because whileDownload file exists
+                        if (downloadFileHandler.IsFinished(state))
+                        {
+                            state.State = DownloadState.Finished;
+                            state.DownloadedBytes = downloadFileHandler.FileSize;
+                            // nothing more to do
+                            response.Close();
+                            return null;
+                        }
+                    }
+                    else // not same file
+                    {
+                        // Remote size changed, so the local partial or finished file is discarded and
+                        // counting restarts from the fresh empty part file.
+                        downloadFileHandler.ResetFile();
+                        state.DownloadedBytes = downloadFileHandler.GetAlreadyDownloadedSize();
                     }
                 }
-                else // not same file
-                {
-                    // Remote size changed, so the local partial or finished file is discarded and
-                    // counting restarts from the fresh empty part file.
-                    downloadFileHandler.ResetFile();
-                    state.DownloadedBytes = downloadFileHandler.GetAlreadyDownloadedSize();
-                }
             }
+            catch (Exception)
+            {
+                response.Close();
+                throw;
+            }
+            state.ContentSize = response.ContentLength;
 
             // close connection, if we are here
             response.Close();
@@ -158,9 +170,7 @@ namespace DraneRia.ProtocolHandler
 
             if (state.Resumable)
             {
-                // The cast to int limits resume offsets to files under 2 GB; larger offsets
-                // overflow.
-                request.AddRange((int)state.DownloadedBytes);
+                request.AddRange(state.DownloadedBytes);
 
                 try
                 {
