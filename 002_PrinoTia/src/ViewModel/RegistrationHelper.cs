@@ -163,8 +163,7 @@ namespace PrinoTia.ViewModel
             RegistrationViewModel.Instance.IsChecking++;
             RegistrationViewModel.Instance.User = RegistrationViewModel.Instance.User ?? RegistrationApi.GetUser();
 
-            // This sends a freshly loaded user, not the Instance.User instance.
-            RegistrationApi.UpdateOrRegisterUser(RegistrationApi.GetUser());
+            RegistrationApi.UpdateOrRegisterUser(RegistrationViewModel.Instance.User);
 
             var registered = await LiteRegistrationApi.IsUserInNewsletter(RegistrationViewModel.Instance.User.Email);
             if (registered)
@@ -281,6 +280,8 @@ namespace PrinoTia.ViewModel
                     {
                         RegistrationViewModel.Instance.NoInternet = true;
                         _checkForActivation = false;
+                        // the user can still register offline with an unlock code
+                        ShowRegistration();
                         return false;
                     }
                 }
@@ -311,6 +312,8 @@ namespace PrinoTia.ViewModel
                 _registrationWindow.Activate();
                 _registrationWindow.Focus();
                 _registrationWindow.ShowDialog();
+                // CloseRegistraiton clears the field when it closed the window itself, and has run.
+                if (_registrationWindow == null) return;
                 // Cleared before CloseRegistraiton so it does not try to close the window that
                 // just closed.
                 _registrationWindow = null;
@@ -330,6 +333,7 @@ namespace PrinoTia.ViewModel
             // One-shot 3000 ms timer. A System.Timers.Timer raises Elapsed on a thread-pool
             // thread, which is why CloseRegistraiton closes the window via the GUI thread.
             RegistrationViewModel.Instance.CloseTimer = RegistrationViewModel.Instance.CloseTimer ?? new System.Timers.Timer(3000);
+            RegistrationViewModel.Instance.CloseTimer.Elapsed -= CloseTimerOnElapsed;
             RegistrationViewModel.Instance.CloseTimer.Elapsed += CloseTimerOnElapsed;
             RegistrationViewModel.Instance.CloseTimer.AutoReset = false;
             RegistrationViewModel.Instance.CloseTimer.Enabled = true;
@@ -356,9 +360,11 @@ namespace PrinoTia.ViewModel
             }
 
             RegistrationViewModel.Instance.IsWatingForActivation = false;
-            if (_registrationWindow != null)
+            var window = _registrationWindow;
+            if (window != null)
             {
-                ViewHelper.ExecuteOnGuiThread(_registrationWindow.Close);
+                _registrationWindow = null;
+                ViewHelper.ExecuteOnGuiThread(window.Close);
             }
             RegistrationApi.UpdateOrRegisterUser(RegistrationViewModel.Instance.User);
 

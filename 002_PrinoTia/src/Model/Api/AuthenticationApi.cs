@@ -3,6 +3,7 @@ using System.Linq;
 using System.Management;
 using System.Threading.Tasks;
 using AbCommons.Helper;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace PrinoTia.Model.Api
@@ -64,7 +65,15 @@ namespace PrinoTia.Model.Api
             var response = await InternetHelper.PostRequest("https://key.obrotia.example/index.php", data, 15000);
             if (string.IsNullOrWhiteSpace(response)) return LoginResult.Later;
 
-            var json = JObject.Parse(response);
+            JObject json;
+            try
+            {
+                json = JObject.Parse(response);
+            }
+            catch (JsonReaderException)
+            {
+                return LoginResult.Later;
+            }
             if (json == null) return LoginResult.Later;
 
             switch (int.Parse(json[JsonCode]?.ToString() ?? "0"))
@@ -114,7 +123,8 @@ namespace PrinoTia.Model.Api
             };
 
             var response = await InternetHelper.PostRequest("https://key.obrotia.example/index.php", data, 15000);
-            if (string.IsNullOrWhiteSpace(response)) return InvalidToken();
+            // no answer says nothing about the token, so it is kept
+            if (string.IsNullOrWhiteSpace(response)) return false;
 
             var json = JObject.Parse(response);
             if (json == null) return InvalidToken();
@@ -155,16 +165,16 @@ namespace PrinoTia.Model.Api
 
         private static string GetCpuId()
         {
-            var mbs = new ManagementClass("win32_processor");
-            var mbsList = mbs.GetInstances();
-            return mbsList.Cast<ManagementBaseObject>().Select(managementObject => managementObject.Properties["processorID"].Value.ToString()).FirstOrDefault();
+            using (var mbs = new ManagementClass("win32_processor"))
+            using (var mbsList = mbs.GetInstances())
+                return mbsList.Cast<ManagementBaseObject>().Select(managementObject => managementObject.Properties["processorID"].Value.ToString()).FirstOrDefault();
         }
 
         private static string GetWindowsUser()
         {
-            var searcher = new ManagementObjectSearcher("SELECT UserName FROM Win32_ComputerSystem");
-            var ccc = searcher.Get();
-            return ccc.Cast<ManagementBaseObject>().Select(obj => obj["UserName"].ToString()).FirstOrDefault();
+            using (var searcher = new ManagementObjectSearcher("SELECT UserName FROM Win32_ComputerSystem"))
+            using (var ccc = searcher.Get())
+                return ccc.Cast<ManagementBaseObject>().Select(obj => obj["UserName"].ToString()).FirstOrDefault();
         }
     }
 }

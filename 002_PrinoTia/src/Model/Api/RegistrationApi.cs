@@ -51,6 +51,7 @@ namespace PrinoTia.Model.Api
             var ps = new JArray();
             json.Add(ParameterPrograms, ps);
             var counter = false;
+            var sent = new HashSet<string>();
             foreach (var program in Registration.Programs)
             {
                 var p = new JObject();
@@ -65,6 +66,7 @@ namespace PrinoTia.Model.Api
                     if (version.IsTracked) continue;
 
                     counter = true;
+                    sent.Add(program.AppId + "|" + version.GetVersionString() + "|" + version.Affiliate);
 
                     var j = new JObject();
                     j.Add(ParameterAffiliate, version.Affiliate);
@@ -91,7 +93,8 @@ namespace PrinoTia.Model.Api
 
                 if (registrationIsSuccessful)
                 {
-                    foreach (var version in Registration.Programs.SelectMany(program => program.InstallationDates.Values))
+                    foreach (var version in Registration.Programs.SelectMany(program => program.InstallationDates.Values
+                                 .Where(version => sent.Contains(program.AppId + "|" + version.GetVersionString() + "|" + version.Affiliate))))
                     {
                         version.IsTracked = true;
                     }
@@ -191,9 +194,15 @@ namespace PrinoTia.Model.Api
             {
                 if (!singleInstanceMutex.WaitOne()) return;
 
-                ZipedXmlSerializationHelper.SerializeToFileInZip(Registration, UserIdFileName, UserIdFilePath, Password);
-                _registration = null;
-                singleInstanceMutex.ReleaseMutex();
+                try
+                {
+                    ZipedXmlSerializationHelper.SerializeToFileInZip(Registration, UserIdFileName, UserIdFilePath, Password);
+                    _registration = null;
+                }
+                finally
+                {
+                    singleInstanceMutex.ReleaseMutex();
+                }
             }
         }
 
