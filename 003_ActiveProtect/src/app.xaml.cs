@@ -86,9 +86,11 @@ namespace ActiveProtect
                 {
                     SqLiteAccess.Instance.WriteOrUpdateNewFile(new NewFile(arg, Path.GetFileName(arg), DateTime.Now));
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    // Ignored
+                    AbLog.Log.Instance.Error(ex);
+                    // a file that is already recorded is no failure
+                    if (!(ex is InvalidDataException)) Environment.Exit(1);
                 }
 
                 // The process ends at once here rather than through Application.Shutdown, so the
@@ -349,11 +351,15 @@ namespace ActiveProtect
                     // EvaluateCompilerFeatureFlags, this is "True".
                     prop.StartInfo.Arguments = AppInformation.Features.TipScreen.ToString();
                     prop.Start();
+                    // the keys are compared once the scanner has made its changes
+                    prop.WaitForExit();
                 }
                 catch (Exception)
                 {
                     // If the scanner cannot start, for example because elevation was declined,
                     // this return skips CleanOverlay below. The finally block still runs.
+                    reg32?.Close();
+                    prop.Dispose();
                     return;
                 }
 
@@ -375,6 +381,8 @@ namespace ActiveProtect
                     }
 
                 }
+                reg32?.Close();
+                prop.Dispose();
 
                 ChangeAutostart();
             }
@@ -429,9 +437,9 @@ namespace ActiveProtect
         /// <returns></returns>
         private static bool FileEquals(ActiveProtect.Common.SqlModel.InfectedFile value)
         {
-            var lastDetected = value.LastChecked.TimeOfDay;
+            var lastDetected = _lastInfectedFile.LastChecked;
             lastDetected = lastDetected.Add(new TimeSpan(0, 0, 0, 30));
-            if (DateTime.Now.TimeOfDay > lastDetected && value.Path.Equals(_lastInfectedFile.Path)) 
+            if (value.LastChecked < lastDetected && value.Path.Equals(_lastInfectedFile.Path)) 
             {
                 return true;
             }

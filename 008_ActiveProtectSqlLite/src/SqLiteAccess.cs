@@ -43,6 +43,7 @@ namespace ActiveProtect.SqlLite
         private SqLiteAccess()
         {
             Repair();
+            _mDbConnection.Close();
             _mDbConnection = new SQLiteConnection("Data Source=" + Configuration.ScanningDbFilename + ";Version=3;");
             _mDbConnection.Open();
         }
@@ -92,6 +93,7 @@ namespace ActiveProtect.SqlLite
 
             try
             {
+                _mDbConnection?.Close();
                 _mDbConnection = new SQLiteConnection("Data Source=" + Configuration.ScanningDbFilename + ";Version=3;");
                 _mDbConnection.Open();
 
@@ -134,11 +136,11 @@ namespace ActiveProtect.SqlLite
             lastSetSafeFiles.Add(file.Path);
 
 
-            // A row with the same id is updated here. The insert below still runs whether or not
-            // that row exists.
+            // A row with the same id is updated here, and no other row is inserted.
             if (SelectSafeFile(file.Id) != null)
             {
                 UpdateSafeFile(file);
+                return file.Id;
             }
 
 
@@ -173,9 +175,8 @@ namespace ActiveProtect.SqlLite
             // row's id only if no other row was inserted in between.
             long returnValue = (long)ExecuteCommand(cmd, true, "SafeFiles");
 
-            // ResetFileProperties has no await, so it runs to the end on this thread. The insert
-            // call returns only once the file could be opened, and it retries every 5 seconds
-            // until then.
+            // ResetFileProperties runs on this thread until its first wait; a file that cannot be
+            // opened yet is retried every 5 seconds without holding up the insert call.
             ResetFileProperties(file.Path);
 
             return returnValue;
@@ -183,9 +184,9 @@ namespace ActiveProtect.SqlLite
 
         /// <summary>
         /// The FileStream only checks that the file exists and can be opened with write access. It
-        /// reads and writes nothing. If the path no longer exists or stays locked, every pass fails
-        /// and the loop keeps retrying. Only a successful open followed by a new last write time
-        /// ends it.
+        /// reads and writes nothing. If the path stays locked, every pass fails and the loop keeps
+        /// retrying. A successful open followed by a new last write time, or a file that no longer
+        /// exists, ends it.
         /// </summary>
         private async Task ResetFileProperties(String path)
         {
@@ -203,7 +204,8 @@ namespace ActiveProtect.SqlLite
                 }
                 catch
                 {
-                    Thread.Sleep(5000);
+                    if (!File.Exists(path)) break;
+                    await Task.Delay(5000);
                 }
             }
         }
@@ -269,6 +271,7 @@ namespace ActiveProtect.SqlLite
             if (SelectNewFile(file.Id) != null)
             {
                 UpdateNewFile(file);
+                return file.Id;
             }
             var cmd =
                 new SQLiteCommand(
@@ -300,7 +303,8 @@ namespace ActiveProtect.SqlLite
             var cmd = new SQLiteCommand("select * from NewFiles where path = @path",
                 _mDbConnection);
             cmd.Parameters.AddWithValue("@path", file.Path);
-            if (ExecuteSelectCommand(cmd).HasRows)
+            using (var reader = ExecuteSelectCommand(cmd))
+            if (reader.HasRows)
             {
                 return true;
             }
@@ -348,7 +352,7 @@ namespace ActiveProtect.SqlLite
         {
             var cmd =
                 new SQLiteCommand(
-                    "Update InfectedFiles set Path = @pathParam, lastChecked =@lastChecked,numberOfScans=@numberOfScans, filename=@filename, downloadDate=@downloadDate where Id =  @idParam",
+                    "Update InfectedFiles set Path = @pathParam, lastChecked =@lastChecked,numberOfScans=@numberOfScans, filename=@filename, downloadDate=@downloadDate, virusTotalLink=@virusTotalLink where Id =  @idParam",
                     _mDbConnection);
 
             cmd.Parameters.AddWithValue("@pathParam", file.Path);
@@ -445,7 +449,7 @@ namespace ActiveProtect.SqlLite
                 new SQLiteCommand("select * from SafeFiles where Id = @idParam", _mDbConnection);
             command.Parameters.AddWithValue("@idParam", id);
 
-            var result = ExecuteSelectCommand(command);
+            using (var result = ExecuteSelectCommand(command))
             while (result.Read())
             {
                 var id2 = Convert.ToInt32(result["id"].ToString());
@@ -472,7 +476,7 @@ namespace ActiveProtect.SqlLite
                     _mDbConnection);
             command.Parameters.AddWithValue("@idParam", id);
 
-            var result = ExecuteSelectCommand(command);
+            using (var result = ExecuteSelectCommand(command))
             while (result.Read())
             {
                 var id2 = Convert.ToInt32(result["id"].ToString());
@@ -496,6 +500,7 @@ namespace ActiveProtect.SqlLite
         private List<InfectedFile> processInfectedFileResult(SQLiteDataReader rdr)
         {
             var resultList = new List<InfectedFile>();
+            using (rdr)
             while (rdr.Read())
             {
                 var id = Convert.ToInt32(rdr["id"].ToString());
@@ -549,7 +554,7 @@ namespace ActiveProtect.SqlLite
                 new SQLiteCommand("select * from SafeFiles",
                     _mDbConnection);
             var resultList = new List<IScannFile>();
-            var result = ExecuteSelectCommand(command);
+            using (var result = ExecuteSelectCommand(command))
             try
             {
                 while (result.Read())
@@ -587,8 +592,7 @@ namespace ActiveProtect.SqlLite
                 new SQLiteCommand("select * from NewFiles",
                     _mDbConnection);
             var resultList = new List<IScannFile>();
-            var result = ExecuteSelectCommand(command);
-
+            using (var result = ExecuteSelectCommand(command))
             try
             {
                 while (result.Read())
@@ -631,7 +635,7 @@ namespace ActiveProtect.SqlLite
             {
                 command = new SQLiteCommand("select * from NewFiles", _mDbConnection);
             }
-            var result = ExecuteSelectCommand(command);
+            using (var result = ExecuteSelectCommand(command))
             try
             {
                 while (result.Read())
@@ -657,13 +661,12 @@ namespace ActiveProtect.SqlLite
         }
 
         /// <summary>
-        /// The LIKE pattern '%.MM.%' on day.month.year text matches that month in any year. Month
-        /// "03" matches "05.03." for every year. Rows are grouped per day, and column 2 holds that
-        /// day's count.
+        /// The LIKE pattern '%.MM.yyyy' on day.month.year text matches this month of this year.
+        /// Rows are grouped per day, and column 2 holds that day's count.
         /// </summary>
         public List<StatisticsData> SelectInfectedDataForStatistics()
         {
-            var thisMonth = DateTime.Now.ToString("MM");
+            var thisMonth = DateTime.Now.ToString("MM.yyyy");
 
 
             var command =
@@ -671,13 +674,12 @@ namespace ActiveProtect.SqlLite
                     "select filename ,downloadDate, count(downloadDate) as sumItems," + "\"" +
                     FileType.InfectedFile + "\" as Filetype" +
                     " from InfectedFiles where strftime('%d.%m.%Y',downloadDate) like '%." + thisMonth +
-                    ".%'group by strftime('%d.%m.%Y',downloadDate), Filetype"
+                    "'group by strftime('%d.%m.%Y',downloadDate), Filetype"
                         , _mDbConnection);
 
 
             var resultList = new List<StatisticsData>();
-            var result = ExecuteSelectCommand(command);
-
+            using (var result = ExecuteSelectCommand(command))
             while (result.Read())
             {
                 var data = int.Parse(result[2].ToString());
@@ -695,10 +697,10 @@ namespace ActiveProtect.SqlLite
         /// </summary>
         public int CountAllEntries()
         {
-            var result =
+            using (var result =
                 ExecuteSelectCommand(new SQLiteCommand(
                     "select sum(a) from (select count(*) as a from NewFiles union all select count(*) as a from InfectedFiles union all select count(*) as a from SafeFiles)"
-                        , _mDbConnection));
+                        , _mDbConnection)))
             try
             {
                 result.Read();
@@ -735,8 +737,7 @@ namespace ActiveProtect.SqlLite
                     "group by strftime('%d.%m.%Y',downloadDate), Filetype) group by strftime('%d.%m.%Y',downloadDate)", _mDbConnection);
 
             var resultList = new List<StatisticsData>();
-            var result = ExecuteSelectCommand(command);
-
+            using (var result = ExecuteSelectCommand(command))
             while (result.Read())
             {
                 var data = int.Parse(result[0].ToString());
@@ -770,7 +771,8 @@ namespace ActiveProtect.SqlLite
 
             command.Parameters.AddWithValue("@path", path);
 
-            var result = ExecuteSelectCommand(command);
+            using (var result = ExecuteSelectCommand(command))
+            {
             if(!result.HasRows)
             {
                 return null;
@@ -780,14 +782,15 @@ namespace ActiveProtect.SqlLite
                 switch ((FileType) Enum.Parse(typeof(FileType), result[1].ToString()))
                 {
                     case FileType.InfectedFile:
-                        return new InfectedFile(result[0].ToString(), FileType.SafeFile);
+                        return new InfectedFile(result[0].ToString(), FileType.InfectedFile);
                     case FileType.NewFile:
-                        return new NewFile(result[0].ToString(), FileType.SafeFile, -1);
+                        return new NewFile(result[0].ToString(), FileType.NewFile, -1);
                     case FileType.SafeFile:
                         return new SafeFile(result[0].ToString(), FileType.SafeFile);
                     default:
                         throw new NotImplementedException("There is an unknown type in the database");
                 }
+            }
         }
 
 
@@ -861,9 +864,9 @@ namespace ActiveProtect.SqlLite
         public void DropAndCreateDb()
         {
             ReopenConnection();
-            ExecuteSelectCommand(new SQLiteCommand("DROP TABLE IF EXISTS SafeFiles;", _mDbConnection));
-            ExecuteSelectCommand(new SQLiteCommand("DROP TABLE IF EXISTS NewFiles;", _mDbConnection));
-            ExecuteSelectCommand(new SQLiteCommand("DROP TABLE IF EXISTS InfectedFiles;", _mDbConnection));
+            ExecuteSelectCommand(new SQLiteCommand("DROP TABLE IF EXISTS SafeFiles;", _mDbConnection)).Close();
+            ExecuteSelectCommand(new SQLiteCommand("DROP TABLE IF EXISTS NewFiles;", _mDbConnection)).Close();
+            ExecuteSelectCommand(new SQLiteCommand("DROP TABLE IF EXISTS InfectedFiles;", _mDbConnection)).Close();
             Repair();
         }
 
@@ -880,11 +883,11 @@ namespace ActiveProtect.SqlLite
         /// </summary>
         public void ClearDb()
         {
-            ExecuteSelectCommand(new SQLiteCommand("Delete from SafeFiles;", _mDbConnection));
+            ExecuteSelectCommand(new SQLiteCommand("Delete from SafeFiles;", _mDbConnection)).Close();
             OverlayFilePaths.Clean(FileType.SafeFile);
-            ExecuteSelectCommand(new SQLiteCommand("Delete from NewFiles;", _mDbConnection));
+            ExecuteSelectCommand(new SQLiteCommand("Delete from NewFiles;", _mDbConnection)).Close();
             OverlayFilePaths.Clean(FileType.NewFile);
-            ExecuteSelectCommand(new SQLiteCommand("Delete from InfectedFiles;", _mDbConnection));
+            ExecuteSelectCommand(new SQLiteCommand("Delete from InfectedFiles;", _mDbConnection)).Close();
             OverlayFilePaths.Clean(FileType.InfectedFile);
         }
 

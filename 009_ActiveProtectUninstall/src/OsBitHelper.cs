@@ -42,11 +42,9 @@ namespace ActiveProtect.Uninstall
         /// </summary>
         public static string GetOverlayPathForOs()
         {
-            // 4-byte pointers give the native overlay path; 8-byte pointers give the Wow6432Node
-            // overlay path.
-            return (Is32Bit())
-                ? OverlayRegistry32Bit
-                : OverlayRegistry64Bit;
+            // The native overlay path for both: a 64-bit process must not use the Wow6432Node
+            // view, which the 64-bit shell never reads.
+            return OverlayRegistry32Bit;
         }
     }
 }

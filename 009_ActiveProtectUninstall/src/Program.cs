@@ -77,13 +77,14 @@ namespace ActiveProtect.Uninstall
 
             if (process != null)
             {
-                // Output is read only after exit, so a batch file that writes more than the pipe
-                // buffer holds can block here waiting for the reader.
+                // Both outputs are read before waiting for exit, so a batch file that writes more
+                // than the pipe buffer holds does not block.
+                var errorTask = process.StandardError.ReadToEndAsync();
+                string outputInfo = process.StandardOutput.ReadToEnd();
+                string errorInfo = errorTask.Result;
                 process.WaitForExit();
 
                 // Retrieve the app's exit code
-                string outputInfo = process.StandardOutput.ReadToEnd();
-                string errorInfo = process.StandardError.ReadToEnd();
                 var exitCode = process.ExitCode;
                 Log.Instance.Info($"output>>{(String.IsNullOrEmpty(outputInfo) ? "(none)" : outputInfo)}");
                 Console.WriteLine($"output>>{(String.IsNullOrEmpty(outputInfo) ? "(none)" : outputInfo)}");
@@ -124,8 +125,7 @@ namespace ActiveProtect.Uninstall
             {
                 Log.Instance.Info("Serach for ActiveProtect Task");
                 Console.WriteLine("Serach for ActiveProtect Task");
-                // Searches subfolders too, but the delete below targets only the root folder, so a
-                // task found in a subfolder is not removed there.
+                // Searches subfolders too; the task is deleted from the folder it was found in.
                 Task activeProtectTask = ts.FindTask("ActiveProtect", true);
                 if (activeProtectTask == null)
                 {
@@ -136,8 +136,7 @@ namespace ActiveProtect.Uninstall
                 Log.Instance.Info("Task found");
                 Console.WriteLine("Task found");
                 
-                // The true argument suppresses the not-found exception.
-                ts.RootFolder.DeleteTask("ActiveProtect", true);
+                activeProtectTask.Folder.DeleteTask(activeProtectTask.Name, false);
             }
         }
 
@@ -180,11 +179,10 @@ namespace ActiveProtect.Uninstall
         private static bool CopyKey(RegistryKey parentKey, string keyNameToCopy, string newKeyName)
         {
             //Create new key
-            RegistryKey destinationKey = parentKey.CreateSubKey(newKeyName);
+            using (RegistryKey destinationKey = parentKey.CreateSubKey(newKeyName))
             //Open the sourceKey we are copying from
-            RegistryKey sourceKey = parentKey.OpenSubKey(keyNameToCopy);
-
-            RecurseCopyKey(sourceKey, destinationKey);
+            using (RegistryKey sourceKey = parentKey.OpenSubKey(keyNameToCopy))
+                RecurseCopyKey(sourceKey, destinationKey);
 
             return true;
         }
@@ -198,7 +196,7 @@ namespace ActiveProtect.Uninstall
             //copy all the values
             foreach (String valueName in sourceKey.GetValueNames())
             {
-                Object objValue = sourceKey.GetValue(valueName);
+                Object objValue = sourceKey.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
                 RegistryValueKind valKind = sourceKey.GetValueKind(valueName);
                 destinationKey.SetValue(valueName, objValue, valKind);
             }
@@ -209,11 +207,10 @@ namespace ActiveProtect.Uninstall
             //A recursive call
             foreach (String sourceSubKeyName in sourceKey.GetSubKeyNames())
             {
-                // Keys are opened read-only and are not disposed; handles stay open until the
-                // process ends.
-                RegistryKey sourceSubKey = sourceKey.OpenSubKey(sourceSubKeyName);
-                RegistryKey destSubKey = destinationKey.CreateSubKey(sourceSubKeyName);
-                RecurseCopyKey(sourceSubKey, destSubKey);
+                // Keys are opened read-only and disposed once copied.
+                using (RegistryKey sourceSubKey = sourceKey.OpenSubKey(sourceSubKeyName))
+                using (RegistryKey destSubKey = destinationKey.CreateSubKey(sourceSubKeyName))
+                    RecurseCopyKey(sourceSubKey, destSubKey);
             }
         }
     }

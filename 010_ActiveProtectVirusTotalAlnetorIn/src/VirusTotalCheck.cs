@@ -29,7 +29,7 @@ namespace ActiveProtect.VirusTotal.AlnetorInterface
 
         public WebserviceResult CheckFile(string path)
         {
-            // If hashing throws, the empty string is still sent as the hash to the scan service.
+            // If hashing throws, the error is logged and the service is not asked.
             var result = "";
             try
             {
@@ -37,8 +37,10 @@ namespace ActiveProtect.VirusTotal.AlnetorInterface
                 result = HashToString(data);
                 Console.WriteLine(result);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Log.Instance.Error(e);
+                return new WebserviceResult("unavailable", "", "", null);
             }
 
             return _webservice.GetResultForFileAsObject(result, _version, _email, _userId, _shop);

@@ -17,12 +17,12 @@ namespace ActiveProtect.VirusTotal.AlnetorInterface
 
         public HttpStatusCode UploadFile(string path, string version, string email, string userId, bool shop)
         {
-            // Query values are concatenated as given, without URL encoding, so characters such as
-            // '+' or '&' in the email address alter the query string.
+            // Query values are URL-encoded, so characters such as '+' or '&' in the email address
+            // reach the service as they are.
             var client =
                 new RestClient(Configuration.ObrotiaActiveProtectUploadUrl + Configuration.ObrotiaActiveProtectVersionParamter +
-                    version + Configuration.ObrotiaActiveProtectEmailParameter + email +
-                    Configuration.ObrotiaActiveProtectUidParameter + userId + Configuration.ObrotiaActiveProtectShopParameter +
+                    Uri.EscapeDataString(version) + Configuration.ObrotiaActiveProtectEmailParameter + Uri.EscapeDataString(email) +
+                    Configuration.ObrotiaActiveProtectUidParameter + Uri.EscapeDataString(userId) + Configuration.ObrotiaActiveProtectShopParameter +
                     shop.ToString());
             var request = new RestRequest(Method.POST);
             request.AddHeader("content-type", "multipart/form-data;");
@@ -37,15 +37,15 @@ namespace ActiveProtect.VirusTotal.AlnetorInterface
         public string GetResultForFileAsJson(string hash, string version, string email, string userId, bool shop)
         {
             var myUrl = Configuration.ObrotiaActiveProtectScanUrl + hash +
-                                    Configuration.ObrotiaActiveProtectVersionParamter + version +
-                                    Configuration.ObrotiaActiveProtectEmailParameter + email +
-                                    Configuration.ObrotiaActiveProtectUidParameter + userId +
+                                    Configuration.ObrotiaActiveProtectVersionParamter + Uri.EscapeDataString(version) +
+                                    Configuration.ObrotiaActiveProtectEmailParameter + Uri.EscapeDataString(email) +
+                                    Configuration.ObrotiaActiveProtectUidParameter + Uri.EscapeDataString(userId) +
                                     Configuration.ObrotiaActiveProtectShopParameter + shop.ToString();
             WebRequest request = WebRequest.Create(myUrl);
-            Stream objStream;
+            WebResponse response;
             try
             {
-                objStream = request.GetResponse().GetResponseStream();
+                response = request.GetResponse();
             }
             catch (Exception)
             {
@@ -57,8 +57,12 @@ namespace ActiveProtect.VirusTotal.AlnetorInterface
 
             // Lines are joined without separators, so newlines in the response body are dropped
             // from the returned text.
-            var text = getStreamContent(objStream);
-            return text;
+            using (response)
+            using (var objStream = response.GetResponseStream())
+            {
+                var text = getStreamContent(objStream);
+                return text;
+            }
         }
 
         public WebserviceResult GetResultForFileAsObject(string hash, string version, string email, string userId, bool shop)
@@ -79,7 +83,8 @@ namespace ActiveProtect.VirusTotal.AlnetorInterface
 
         private string getStreamContent(Stream objStream)
         {
-            var objReader = new StreamReader(objStream);
+            using (var objReader = new StreamReader(objStream))
+            {
             var sline = "";
             var text = "";
             // ReadLine returns null only at end of stream, which ends the loop.
@@ -92,6 +97,7 @@ namespace ActiveProtect.VirusTotal.AlnetorInterface
                 }
             }
             return text;
+            }
         }
     }
 }

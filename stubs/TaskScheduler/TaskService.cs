@@ -70,6 +70,7 @@ namespace Microsoft.Win32.TaskScheduler
     {
         public string Name { get; private set; }
         public TaskDefinition Definition { get; private set; }
+        public TaskFolder Folder { get; private set; }
 
         internal static Task Load(string file)
         {
@@ -81,7 +82,8 @@ namespace Microsoft.Win32.TaskScheduler
             foreach (var exec in xml.Element("Actions").Elements("Exec"))
                 definition.Actions.Add(new ExecAction((string)exec.Element("Command"), (string)exec.Element("Arguments"),
                     (string)exec.Element("WorkingDirectory")));
-            return new Task { Name = Path.GetFileNameWithoutExtension(file), Definition = definition };
+            return new Task { Name = Path.GetFileNameWithoutExtension(file), Definition = definition,
+                Folder = new TaskFolder(Path.GetDirectoryName(file)) };
         }
     }
 

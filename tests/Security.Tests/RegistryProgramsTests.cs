@@ -126,8 +126,12 @@ namespace Security.Tests
         {
             Run("ActiveProtect.RegistryScanner.exe", "false");
             Run("ActiveProtect.RegistryScanner.exe", "true", "x");
+            // more output than a pipe holds
+            File.AppendAllText(Path.Combine(_bin, "..", "tmp", "uninstall.bat"), "\r\nseq 1 100000\r\n");
 
-            var output = Run("ActiveProtect.Uninstall.exe");
+            var uninstall = System.Threading.Tasks.Task.Run(() => Run("ActiveProtect.Uninstall.exe"));
+            Assert.True(uninstall.Wait(TimeSpan.FromSeconds(60)), "the uninstaller did not end");
+            var output = uninstall.Result;
 
             Assert.Contains("Task found", output);
             foreach (var handler in Handlers)

@@ -22,7 +22,7 @@ namespace Security.Tests
         [Fact]
         public void NewFileMovesToSafeAndInfectedAndIsCountedAndListed()
         {
-            TestFolders.DropAndCreateDb();
+            Db.DropAndCreateDb();
             var now = DateTime.Now;
             var fresh = TestFolders.NewFile("download.exe");
             var safe = TestFolders.NewFile("safe.exe");
@@ -53,6 +53,9 @@ namespace Security.Tests
             var infected = Db.SelectInfectedDataForStatistics().Single();
             Assert.Equal(1, infected.NumberOfDownloads);
             Assert.Equal(FileType.InfectedFile, infected.Filetype);
+            // the same month of last year is not this month
+            Db.WriteOrUpdateInfectedFile(new InfectedFile(TestFolders.NewFile("old.exe"), now, 1, "old.exe", now.AddYears(-1), ""));
+            Assert.Single(Db.SelectInfectedDataForStatistics());
 
             Assert.Contains(fresh, List("scanning.cry"));
             Assert.Contains(safe, List("scanned.cry"));
@@ -76,11 +79,36 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void SafeFileWithAStoredIdIsUpdatedNotInsertedAgain()
+        {
+            Db.DropAndCreateDb();
+            var id = Db.WriteOrUpdateSafeFile(new SafeFile(TestFolders.NewFile("first.exe"), DateTime.Now, "first.exe", DateTime.Now, ""));
+            var renamed = new SafeFile(TestFolders.NewFile("renamed.exe"), DateTime.Now, "renamed.exe", DateTime.Now, "") { Id = id };
+
+            Assert.Equal(id, Db.WriteOrUpdateSafeFile(renamed));
+
+            Assert.Equal(new[] { renamed.Path }, Db.SelectSafeFiles().Cast<SafeFile>().Select(f => f.Path));
+        }
+
+        [Fact]
+        public void StoringAFileThatIsGoneDoesNotWaitForIt()
+        {
+            var gone = Path.Combine(TestFolders.Downloads, "gone.exe");
+            var store = System.Threading.Tasks.Task.Run(() =>
+                Db.WriteOrUpdateSafeFile(new SafeFile(gone, DateTime.Now, "gone.exe", DateTime.Now, "")));
+
+            Assert.True(store.Wait(TimeSpan.FromSeconds(20)), "the store call did not return");
+            Assert.IsType<SafeFile>(Db.GetGetFileByPath(gone));
+        }
+
+        [Fact]
         public void DropAndCreateDbLeavesEmptyTables()
         {
             Db.WriteOrUpdateNewFile(new NewFile(TestFolders.NewFile("dropped.exe"), "dropped.exe", DateTime.Now));
             Assert.NotEqual(0, Db.CountAllEntries());
-            TestFolders.DropAndCreateDb();
+            Assert.NotNull(Db.SelectNewFile());
+            // no reader is left open to hold the tables
+            Db.DropAndCreateDb();
 
             Assert.Equal(0, Db.CountAllEntries());
             Assert.Empty(Db.SelectSafeFiles());
@@ -91,7 +119,7 @@ namespace Security.Tests
         [Fact]
         public void CleanRebuildsTheListFromItsTable()
         {
-            TestFolders.DropAndCreateDb();
+            Db.DropAndCreateDb();
             var kept = TestFolders.NewFile("kept.exe");
             Db.WriteOrUpdateSafeFile(new SafeFile(kept, DateTime.Now, "kept.exe", DateTime.Now, ""));
             File.AppendAllText(Path.Combine(TestFolders.AppData, "scanned.cry"), "/gone/stale.exe\n");

@@ -15,7 +15,7 @@ namespace Security.Tests
         public void PlotShowsTodaysDownloadsAndInfectedFilesFromTheDatabase()
         {
             TestFolders.Database();
-            TestFolders.DropAndCreateDb();
+            SqLiteAccess.Instance.DropAndCreateDb();
             var now = DateTime.Now;
             var db = SqLiteAccess.Instance;
             db.WriteOrUpdateSafeFile(new SafeFile(TestFolders.NewFile("plot-safe.exe"), now, "plot-safe.exe", now, ""));

@@ -27,18 +27,6 @@ namespace Security.Tests
             return SqLiteAccess.Instance;
         }
 
-        /// <summary>
-        /// SqLiteAccess leaves readers open; this provider closes a connection only once they are
-        /// finalized (sqlite3_close_v2), so the readers earlier tests left behind are collected
-        /// before the tables are dropped.
-        /// </summary>
-        public static void DropAndCreateDb()
-        {
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
-            SqLiteAccess.Instance.DropAndCreateDb();
-        }
-
         public static string NewFile(string name, string content = null)
         {
             Directory.CreateDirectory(Downloads);

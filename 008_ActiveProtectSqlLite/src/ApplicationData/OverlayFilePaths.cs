@@ -84,8 +84,9 @@ namespace ActiveProtect.SqlLite.ApplicationData
                 // be written, the list is left as it was and the database is not read.
                 File.WriteAllText(filePath, string.Empty);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                AbLog.Log.Instance.Error(e);
                 return;
             }
             List<IScannFile> files;

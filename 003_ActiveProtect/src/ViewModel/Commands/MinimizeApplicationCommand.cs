@@ -8,18 +8,25 @@ namespace ActiveProtect.ViewModel.Commands
     {
         #region ICommand Members
 
-        public event EventHandler CanExecuteChanged;
+        /// <summary>
+        /// Raised whenever WPF suggests a re-query, which includes restoring the window, so bound
+        /// buttons enable again.
+        /// </summary>
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
 
         /// <summary>
-        /// Raises CanExecuteChanged after minimizing, so bound buttons re-query CanExecute and
+        /// Asks for a re-query after minimizing, so bound buttons re-query CanExecute and
         /// disable while minimized.
         /// </summary>
         public void Execute(object parameter)
         {
             Application.Current.MainWindow.WindowState = WindowState.Minimized;
 
-            if (CanExecuteChanged != null)
-                CanExecuteChanged(this, EventArgs.Empty);
+            CommandManager.InvalidateRequerySuggested();
         }
 
         /// <summary>

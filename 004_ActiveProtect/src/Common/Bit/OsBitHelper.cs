@@ -35,11 +35,11 @@ namespace ActiveProtect.Common.Bit
         }
 
         /// <summary>
-        /// Chooses the overlay key by process bitness in the same way as the autostart path.
+        /// A 64-bit process gets the native overlay key, the one the 64-bit shell reads.
         /// </summary>
         public static string GetOverlayPathForOs()
         {
-            if (!Is32Bit()) return OverlayRegistry64Bit;
+            // a 32-bit process on 64-bit Windows is redirected by the registry itself
             return OverlayRegistry32Bit;
         }
     }
