@@ -9,9 +9,9 @@ namespace WellaNia.ViewModel.Commands
 		public void Execute(object parameter)
 		{
 			Application.Current.MainWindow.WindowState = WindowState.Minimized;
-			// Raising this makes bound controls query CanExecute again, which is false while
-			// minimised.
-			CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+			// Asking for a re-query makes bound controls query CanExecute again, which is false
+			// while minimised.
+			CommandManager.InvalidateRequerySuggested();
 		}
 
 		public bool CanExecute(object parameter)
@@ -19,6 +19,11 @@ namespace WellaNia.ViewModel.Commands
 			return Application.Current.MainWindow.WindowState != WindowState.Minimized;
 		}
 
-		public event EventHandler CanExecuteChanged;
+		// WPF suggests a re-query on restoring too, so the control enables again.
+		public event EventHandler CanExecuteChanged
+		{
+			add { CommandManager.RequerySuggested += value; }
+			remove { CommandManager.RequerySuggested -= value; }
+		}
 	}
 }

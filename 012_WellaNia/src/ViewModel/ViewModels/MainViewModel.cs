@@ -286,8 +286,7 @@ namespace WellaNia.ViewModel.ViewModels
 			{
 				languageMeta.FilePath = Path.GetDirectoryName(_targetLanguage.FilePath)
 					+ Path.DirectorySeparatorChar
-					+ Path.GetFileNameWithoutExtension(_targetLanguage.FilePath).Substring(0,
-						Path.GetFileNameWithoutExtension(_targetLanguage.FilePath).LastIndexOf('.'))
+					+ Path.GetFileNameWithoutExtension(Path.GetFileNameWithoutExtension(_targetLanguage.FilePath))
 					+ "." + culture.TwoLetterISOLanguageName + ".lang";
 
 				languageMeta.AssemblyName = this._targetLanguage.AssemblyName;
@@ -313,6 +312,7 @@ namespace WellaNia.ViewModel.ViewModels
 				if (value is NewLanguageMeta)
 				{
 					_targetLanguage = _sourceLanguage;
+					SetTargetLanguage(_targetLanguage);
 					OnPropertyChanged(nameof(SelectedTargetLanguage));
 					ShowChooseLanguageDialog();
 					IsModified = false;
@@ -481,7 +481,8 @@ namespace WellaNia.ViewModel.ViewModels
 							try
 							{
 								// Read all content of language file into a object of type ResourceDictionary
-								xamlLangResource = XamlReader.Load(new System.Xaml.XamlXmlReader(file)) as ResourceDictionary;
+								using (var reader = new System.Xaml.XamlXmlReader(file))
+									xamlLangResource = XamlReader.Load(reader) as ResourceDictionary;
 							}
 							catch (XamlParseException e)
 							{
@@ -860,6 +861,8 @@ namespace WellaNia.ViewModel.ViewModels
 					{
 						filesToStore.Clear();
 						InternalMessageBoxHelper.Show(Application.Current.FindResource("WellaNia.ErrorWhileSaving") as string, InternalMessageBoxImage.Error, MessageBoxButton.OK);
+						// the changes are not saved, so they stay marked
+						return;
 					}
 
 					if (filesToStore.Count > 0)
@@ -868,7 +871,10 @@ namespace WellaNia.ViewModel.ViewModels
 						{
 							if (result == MessageBoxResult.Yes)
 							{
-								using (var archive = ZipFile.Open(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), languageMeta.AssemblyName + ".zip"), ZipArchiveMode.Create))
+								var zipPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), languageMeta.AssemblyName + ".zip");
+								// an export from an earlier save is replaced
+								File.Delete(zipPath);
+								using (var archive = ZipFile.Open(zipPath, ZipArchiveMode.Create))
 								{
 									foreach (var toStore in filesToStore)
 									{
