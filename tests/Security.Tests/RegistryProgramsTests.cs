@@ -24,6 +24,9 @@ namespace Security.Tests
         private static readonly string[] Handlers =
             { "ObrotiaScanningFileIconOverlayHandler", "ObrotiaScannedFileIconOverlayHandler", "ObrotiaHitFileIconOverlayHandler" };
 
+        private static readonly string CmdStandIn = Path.Combine(
+            Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../..")), "stubs", "cmd");
+
         private readonly string _bin;
 
         public RegistryProgramsTests()
@@ -43,12 +46,11 @@ namespace Security.Tests
 
         private string Run(string program, params string[] args)
         {
-            var repository = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
             var start = new ProcessStartInfo("mono", "\"" + Path.Combine(_bin, program) + "\" " + string.Join(" ", args))
             {
                 UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = _bin
             };
-            start.EnvironmentVariables["PATH"] = Path.Combine(repository, "stubs", "cmd") + ":" + Environment.GetEnvironmentVariable("PATH");
+            start.EnvironmentVariables["PATH"] = CmdStandIn + ":" + Environment.GetEnvironmentVariable("PATH");
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             using (var process = Process.Start(start))
             {
@@ -95,9 +97,8 @@ namespace Security.Tests
         [Fact]
         public void ShellCommandWritingMoreThanAPipeHoldsEnds()
         {
-            var repository = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
             var path = Environment.GetEnvironmentVariable("PATH");
-            Environment.SetEnvironmentVariable("PATH", Path.Combine(repository, "stubs", "cmd") + ":" + path);
+            Environment.SetEnvironmentVariable("PATH", CmdStandIn + ":" + path);
             try
             {
                 var command = System.Threading.Tasks.Task.Run(() => new ShellExecutionHelper().ExecuteCommand("seq 1 100000"));
