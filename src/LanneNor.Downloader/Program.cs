@@ -1,4 +1,5 @@
 using DraneRia.Core;
+using DraneRia.Data;
 using System;
 
 namespace LanneNor.Downloader
@@ -12,9 +13,9 @@ namespace LanneNor.Downloader
         {
             var url = new Uri(args.Length > 0 ? args[0] : "http://downloads.example/ysd.exe");
             var folder = args.Length > 1 ? args[1] : @"c:\temp2\";
-            var firstDownload = new DownloadItem(new DraneRia.Data.DownloadItemData
+            var firstDownload = new DownloadItem(new DownloadItemData
                 (url, folder, "Test2.part"));
-            var secondDownload = new DownloadItem(new DraneRia.Data.DownloadItemData
+            var secondDownload = new DownloadItem(new DownloadItemData
                 (url, folder, "Test1.part"));
 
             var downloadManager = new DownloadManager();

@@ -4,6 +4,7 @@ using DraneRia.FileHandler;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 
@@ -29,10 +30,10 @@ namespace DraneRia.Core
         public DownloadContainer(IContainerParser parser, Uri url, string finalFilename, string fileDirectory)
         {
             _containerParser = parser;
-            _finalFilename = System.IO.Path.Combine(fileDirectory, finalFilename);
+            _finalFilename = Path.Combine(fileDirectory, finalFilename);
             _fileDirectory = fileDirectory;
             _url = url;
-            _parentUrl = new System.Uri(url, ".");
+            _parentUrl = new Uri(url, ".");
             // Creates the final output's part file now, before any part is downloaded.
             DownloadData = new DownloadItemData(url, fileDirectory, finalFilename);
 
@@ -71,7 +72,7 @@ namespace DraneRia.Core
         {
             foreach (var di in downloadItems)
             {
-                System.IO.File.Delete(di.DownloadData.FileDestination);
+                File.Delete(di.DownloadData.FileDestination);
             }
         }
 
@@ -86,7 +87,7 @@ namespace DraneRia.Core
                 // Copy parts
                 foreach (var file in sourceFiles)
                 {
-                    using (var fs = System.IO.File.OpenRead(file))
+                    using (var fs = File.OpenRead(file))
                     {
                         fs.CopyTo(dfw.FileStream);
                     }

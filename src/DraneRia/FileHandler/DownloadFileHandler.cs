@@ -22,7 +22,7 @@ namespace DraneRia.FileHandler
         /// Static lock so handlers in this process do not pick the same free name or create the
         /// same file at once.
         /// </summary>
-        static readonly object CreateFileHandler = new object();
+        static readonly object CreateFileLock = new object();
 
         DownloadFileWriter _fileWriter;
 
@@ -81,7 +81,7 @@ namespace DraneRia.FileHandler
             _destinationPath = destinationPath;
             _whileDownloadingDestinationPath = _destinationPath + _whileDownloadingExtension;
 
-            lock (CreateFileHandler)
+            lock (CreateFileLock)
             {
                 // Delete file if it would overwrite an existing file
                 // Unless we are resuming a old download
@@ -134,7 +134,7 @@ namespace DraneRia.FileHandler
             if (alreadyDownloadedFile == null)
                 return 0;
 
-            FileInfo f = new System.IO.FileInfo(alreadyDownloadedFile);
+            FileInfo f = new FileInfo(alreadyDownloadedFile);
             return f.Length;
         }
 

@@ -5,6 +5,7 @@ using System.Net;
 using System.Threading;
 using DraneRia.Data;
 using DraneRia.Core;
+using DraneRia.FileHandler;
 using System.IO;
 
 namespace DraneRia.ProtocolHandler
@@ -218,7 +219,7 @@ namespace DraneRia.ProtocolHandler
             return response;
         }
 
-        private void FinishDownload(DraneRia.FileHandler.DownloadFileHandler downloadFileHandler, DownloadItemState state)
+        private void FinishDownload(DownloadFileHandler downloadFileHandler, DownloadItemState state)
         {
             // Finishing is visible while the part file is renamed to its final name.
             state.State = DownloadState.Finishing;
@@ -227,7 +228,7 @@ namespace DraneRia.ProtocolHandler
             state.State = DownloadState.Finished;
         }
 
-        private void DownloadFile(HttpWebResponse response, DownloadItemState state, DraneRia.FileHandler.DownloadFileHandler downloadFileHandler, CancellationToken cancelToken)
+        private void DownloadFile(HttpWebResponse response, DownloadItemState state, DownloadFileHandler downloadFileHandler, CancellationToken cancelToken)
         {
             // Download file and observe change in file state
             using (var stream = response.GetResponseStream())
