@@ -20,7 +20,7 @@ namespace ActiveProtect.VirusTotal.AlnetorInterface
             // Query values are URL-encoded, so characters such as '+' or '&' in the email address
             // reach the service as they are.
             var client =
-                new RestClient(Configuration.ObrotiaActiveProtectUploadUrl + Configuration.ObrotiaActiveProtectVersionParamter +
+                new RestClient(Configuration.ObrotiaActiveProtectUploadUrl + Configuration.ObrotiaActiveProtectVersionParameter +
                     Uri.EscapeDataString(version) + Configuration.ObrotiaActiveProtectEmailParameter + Uri.EscapeDataString(email) +
                     Configuration.ObrotiaActiveProtectUidParameter + Uri.EscapeDataString(userId) + Configuration.ObrotiaActiveProtectShopParameter +
                     shop.ToString());
@@ -37,7 +37,7 @@ namespace ActiveProtect.VirusTotal.AlnetorInterface
         public string GetResultForFileAsJson(string hash, string version, string email, string userId, bool shop)
         {
             var myUrl = Configuration.ObrotiaActiveProtectScanUrl + hash +
-                                    Configuration.ObrotiaActiveProtectVersionParamter + Uri.EscapeDataString(version) +
+                                    Configuration.ObrotiaActiveProtectVersionParameter + Uri.EscapeDataString(version) +
                                     Configuration.ObrotiaActiveProtectEmailParameter + Uri.EscapeDataString(email) +
                                     Configuration.ObrotiaActiveProtectUidParameter + Uri.EscapeDataString(userId) +
                                     Configuration.ObrotiaActiveProtectShopParameter + shop.ToString();

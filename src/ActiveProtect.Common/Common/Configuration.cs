@@ -52,7 +52,7 @@ namespace ActiveProtect.Common
         public static string ObrotiaActiveProtectScanUrl =
             "https://api.vendor.example/api.php?method=activeProtectScanFileByHash&hashfile=";
 
-        public static string ObrotiaActiveProtectVersionParamter = "&version=";
+        public static string ObrotiaActiveProtectVersionParameter = "&version=";
         public static string ObrotiaActiveProtectEmailParameter = "&em=";
 
         private static readonly string ObrotiaActiveProtect = "";
