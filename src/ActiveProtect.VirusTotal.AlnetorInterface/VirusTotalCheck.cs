@@ -30,20 +30,20 @@ namespace ActiveProtect.VirusTotal.AlnetorInterface
         public WebserviceResult CheckFile(string path)
         {
             // If hashing throws, the error is logged and the service is not asked.
-            var result = "";
+            var hash = "";
             try
             {
                 var data = Sha256Hash.GetHashForFile(path);
-                result = HashToString(data);
-                Console.WriteLine(result);
+                hash = HashToString(data);
+                Console.WriteLine(hash);
             }
             catch (Exception e)
             {
                 Log.Instance.Error(e);
-                return new WebserviceResult("unavailable", "", "", null);
+                return new WebserviceResult(WebserviceResultStatus.Unavailable, "", "", null);
             }
 
-            return _webservice.GetResultForFileAsObject(result, _version, _email, _userId, _shop);
+            return _webservice.GetResultForFileAsObject(hash, _version, _email, _userId, _shop);
         }
 
         public HttpStatusCode UploadFile(string path)

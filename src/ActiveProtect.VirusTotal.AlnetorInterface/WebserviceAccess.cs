@@ -36,12 +36,12 @@ namespace ActiveProtect.VirusTotal.AlnetorInterface
 
         public string GetResultForFileAsJson(string hash, string version, string email, string userId, bool shop)
         {
-            var myUrl = Configuration.ObrotiaActiveProtectScanUrl + hash +
+            var url = Configuration.ObrotiaActiveProtectScanUrl + hash +
                                     Configuration.ObrotiaActiveProtectVersionParameter + Uri.EscapeDataString(version) +
                                     Configuration.ObrotiaActiveProtectEmailParameter + Uri.EscapeDataString(email) +
                                     Configuration.ObrotiaActiveProtectUidParameter + Uri.EscapeDataString(userId) +
                                     Configuration.ObrotiaActiveProtectShopParameter + shop.ToString();
-            WebRequest request = WebRequest.Create(myUrl);
+            WebRequest request = WebRequest.Create(url);
             WebResponse response;
             try
             {
@@ -60,8 +60,7 @@ namespace ActiveProtect.VirusTotal.AlnetorInterface
             using (response)
             using (var objStream = response.GetResponseStream())
             {
-                var text = getStreamContent(objStream);
-                return text;
+                return GetStreamContent(objStream);
             }
         }
 
@@ -78,10 +77,10 @@ namespace ActiveProtect.VirusTotal.AlnetorInterface
         
             // Fallback verdict used when the service could not be reached, so callers always
             // receive a result object rather than null.
-            return new WebserviceResult("unavailable", "", "", null);
+            return new WebserviceResult(WebserviceResultStatus.Unavailable, "", "", null);
         }
 
-        private string getStreamContent(Stream objStream)
+        private string GetStreamContent(Stream objStream)
         {
             using (var objReader = new StreamReader(objStream))
             {
