@@ -31,10 +31,10 @@ namespace ActiveProtect.SqlLite
 
         private bool _newFile;
         private List<string> lastSetSafeFiles = new List<string>();
-        private SafeFile _lastNewFile;
-        private List<string> lastSetInfetedFiles = new List<string>();
+        private SafeFile _lastSafeFile;
+        private List<string> lastSetInfectedFiles = new List<string>();
         private List<string> lastSetNewFiles = new List<string>();
-        private NewFile _lastFile;
+        private NewFile _lastNewFile;
 
         /// <summary>
         /// Repair runs first so the file and tables exist before the connection kept here is
@@ -121,17 +121,17 @@ namespace ActiveProtect.SqlLite
         public long WriteOrUpdateSafeFile(SafeFile file)
         {
             // A path is refused if any of these holds: it is already in NewFiles, it was written
-            // as safe earlier by this instance, or it matches the last safe file written. The
-            // shown code only adds to lastSetSafeFiles, so each path is accepted once per
+            // as safe earlier by this instance, or it matches the last safe file written. Nothing
+            // removes a path from lastSetSafeFiles, so each path is accepted once per
             // instance.
-            if (CheckIfFileExists(file) || lastSetSafeFiles.Contains(file.Path) || _lastNewFile != null && _lastNewFile.Path == file.Path)
+            if (CheckIfFileExists(file) || lastSetSafeFiles.Contains(file.Path) || _lastSafeFile != null && _lastSafeFile.Path == file.Path)
             {
                 throw new InvalidDataException("AlreadyStored");
             }
 
             // The path is recorded before the insert runs. An insert that later throws still makes
             // this path count as already stored for the rest of the instance's life.
-            _lastNewFile = file;
+            _lastSafeFile = file;
 
             lastSetSafeFiles.Add(file.Path);
 
@@ -224,13 +224,13 @@ namespace ActiveProtect.SqlLite
             }
 
             // CheckIfFileExists looks only in NewFiles. A path already in InfectedFiles is caught
-            // only by lastSetInfetedFiles, which covers this instance's lifetime.
-            if (CheckIfFileExists(file) || lastSetInfetedFiles.Contains(file.Path))
+            // only by lastSetInfectedFiles, which covers this instance's lifetime.
+            if (CheckIfFileExists(file) || lastSetInfectedFiles.Contains(file.Path))
             {
                 throw new InvalidDataException("AlreadyStored");
             }
 
-            lastSetInfetedFiles.Add(file.Path);
+            lastSetInfectedFiles.Add(file.Path);
 
             var cmd =
                 new SQLiteCommand(
@@ -260,11 +260,11 @@ namespace ActiveProtect.SqlLite
         {
             // && binds tighter than ||, so the last-file test requires both the same path and the
             // time check.
-            if (CheckIfFileExists(file) || lastSetNewFiles.Contains(file.Path) || _lastFile != null && _lastFile.Path == file.Path && TimeDifference(_lastFile.DownloadDate, file.DownloadDate).Seconds < 60)
+            if (CheckIfFileExists(file) || lastSetNewFiles.Contains(file.Path) || _lastNewFile != null && _lastNewFile.Path == file.Path && TimeDifference(_lastNewFile.DownloadDate, file.DownloadDate).Seconds < 60)
             {
                 throw new InvalidDataException("AlreadyStored");
             }
-            _lastFile = file;
+            _lastNewFile = file;
 
             lastSetNewFiles.Add(file.Path);
 
@@ -461,9 +461,9 @@ namespace ActiveProtect.SqlLite
                 var downloaddate =
                     DateTime.Parse(result["downloadDate"].ToString(),
                         CultureInfo.CurrentCulture);
-                var virusTotaLink = result["virusTotalLink"].ToString();
+                var virusTotalLink = result["virusTotalLink"].ToString();
 
-                return new SafeFile(id2, path, lastChecked, filename, downloaddate, virusTotaLink, 0);
+                return new SafeFile(id2, path, lastChecked, filename, downloaddate, virusTotalLink, 0);
             }
 
             return null;
@@ -489,15 +489,15 @@ namespace ActiveProtect.SqlLite
                 var downloaddate =
                     DateTime.Parse(result["downloadDate"].ToString(),
                         CultureInfo.CurrentCulture);
-                var virusTotaLink = result["virusTotalLink"].ToString();
+                var virusTotalLink = result["virusTotalLink"].ToString();
 
-                return new InfectedFile(id2, path, lastChecked, numberOfScans, filename, downloaddate, virusTotaLink);
+                return new InfectedFile(id2, path, lastChecked, numberOfScans, filename, downloaddate, virusTotalLink);
             }
 
             return null;
         }
 
-        private List<InfectedFile> processInfectedFileResult(SQLiteDataReader rdr)
+        private List<InfectedFile> ProcessInfectedFileResult(SQLiteDataReader rdr)
         {
             var resultList = new List<InfectedFile>();
             using (rdr)
@@ -513,9 +513,9 @@ namespace ActiveProtect.SqlLite
                 var downloaddate =
                     DateTime.Parse(rdr["downloadDate"].ToString(),
                         CultureInfo.CurrentCulture);
-                var virusTotaLink = rdr["virusTotalLink"].ToString();
+                var virusTotalLink = rdr["virusTotalLink"].ToString();
 
-                resultList.Add(new InfectedFile(id, path, lastChecked, numberOfScans, filename, downloaddate, virusTotaLink));
+                resultList.Add(new InfectedFile(id, path, lastChecked, numberOfScans, filename, downloaddate, virusTotalLink));
             }
 
             return resultList;
@@ -534,7 +534,7 @@ namespace ActiveProtect.SqlLite
                     _mDbConnection);
             command.Parameters.AddWithValue("@downloadDate", date.ToString("dd.MM.yyyy"));
             var result = ExecuteSelectCommand(command);
-            return processInfectedFileResult(result);
+            return ProcessInfectedFileResult(result);
         }
 
         public List<IScannFile> SelectInfectedFiles()
@@ -545,7 +545,7 @@ namespace ActiveProtect.SqlLite
                     _mDbConnection);
          
             var result = ExecuteSelectCommand(command);
-            return new List<IScannFile>(processInfectedFileResult(result));
+            return new List<IScannFile>(ProcessInfectedFileResult(result));
         }
 
         public List<IScannFile> SelectSafeFiles()
@@ -568,10 +568,10 @@ namespace ActiveProtect.SqlLite
                     var downloaddate =
                         DateTime.Parse(result["downloadDate"].ToString(),
                             CultureInfo.CurrentCulture);
-                    var virusTotaLink = result["virusTotalLink"].ToString();
+                    var virusTotalLink = result["virusTotalLink"].ToString();
                     var numberOfScans =
                         Convert.ToInt32(result["numberOfScans"].ToString());
-                    resultList.Add(new SafeFile(id, path, lastChecked, filename, downloaddate, virusTotaLink, numberOfScans));
+                    resultList.Add(new SafeFile(id, path, lastChecked, filename, downloaddate, virusTotalLink, numberOfScans));
                 }
             }
             catch (Exception)
@@ -758,7 +758,7 @@ namespace ActiveProtect.SqlLite
         /// UNION removes duplicate (path, type) pairs. If a path is in more than one table, only
         /// the first row read decides the result. No match returns null.
         /// </summary>
-        public IScannFile GetGetFileByPath(string path)
+        public IScannFile GetFileByPath(string path)
         {
             var command =
                 new SQLiteCommand("select * from (select s.path, 'SafeFile'  as Filetype from SafeFiles s " +
@@ -900,8 +900,8 @@ namespace ActiveProtect.SqlLite
         {
             try
             {
-                var file = Instance.SelectNewFiles();
-                foreach (var entry in file)
+                var newFiles = Instance.SelectNewFiles();
+                foreach (var entry in newFiles)
                 {
                     FileQueue.Instance.NewFileQueue.Enqueue(new FsOperation(((NewFile) entry).Path, entry));
                 }

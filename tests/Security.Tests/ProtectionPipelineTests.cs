@@ -127,7 +127,7 @@ namespace Security.Tests
                 FileQueue.Instance.NewFileQueue.Enqueue(new FsOperation(offline, offlineRecord));
 
                 WaitFor(() => scans.Reported.Any(file => ((NewFile)file).Path == offline), "the unavailable check");
-                Assert.IsType<NewFile>(SqLiteAccess.Instance.GetGetFileByPath(offline));
+                Assert.IsType<NewFile>(SqLiteAccess.Instance.GetFileByPath(offline));
                 Assert.Equal(-1, SqLiteAccess.Instance.SelectNewFile(offlineRecord.Id).Uploaded);
             }
             finally
@@ -173,13 +173,13 @@ namespace Security.Tests
                 WaitFor(() => Paths(SqLiteAccess.Instance.SelectSafeFiles()).Contains(text), "the safe text file");
                 var archive = Download(folder, "archive.zip", "archive");
                 WaitFor(() => FileQueue.Instance.NewFileQueue.ToArray().Any(op => op.Path == archive), "the queued archive");
-                Assert.IsType<NewFile>(SqLiteAccess.Instance.GetGetFileByPath(archive));
+                Assert.IsType<NewFile>(SqLiteAccess.Instance.GetFileByPath(archive));
                 // The .partial name is cut to its first two parts and recorded in its folder
                 // (the code joins them with a backslash, which MONO_IOMAP maps).
                 Download(folder, "movie.zip.partial", "partial");
                 var cut = Path.Combine(folder, "movie.zip");
                 WaitFor(() => Paths(SqLiteAccess.Instance.SelectNewFiles()).Contains(cut), "the cut .partial name");
-                Assert.Null(SqLiteAccess.Instance.GetGetFileByPath(temporary));
+                Assert.Null(SqLiteAccess.Instance.GetFileByPath(temporary));
 
                 // A download deleted while still being written ends the wait for it.
                 var cancelled = Path.Combine(folder, "cancelled.zip");

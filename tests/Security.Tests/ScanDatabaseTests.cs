@@ -30,7 +30,7 @@ namespace Security.Tests
 
             var id = Db.WriteOrUpdateNewFile(new NewFile(fresh, "download.exe", now));
             Assert.Equal(fresh, Db.SelectNewFile(id).Path);
-            Assert.IsType<NewFile>(Db.GetGetFileByPath(fresh));
+            Assert.IsType<NewFile>(Db.GetFileByPath(fresh));
 
             Db.WriteOrUpdateNewFile(new NewFile(safe, "safe.exe", now));
             Db.DeleteNewFile(safe);
@@ -42,9 +42,9 @@ namespace Security.Tests
             Assert.Equal(new[] { fresh }, Db.SelectNewFiles().Cast<NewFile>().Select(f => f.Path));
             Assert.Equal("http://report/safe", Db.SelectSafeFiles().Cast<SafeFile>().Single().VirusTotalLink);
             Assert.Equal(bad, Db.SelectInfectedFilesForDownloadDate(now).Single().Path);
-            Assert.IsType<SafeFile>(Db.GetGetFileByPath(safe));
-            Assert.IsType<InfectedFile>(Db.GetGetFileByPath(bad));
-            Assert.Null(Db.GetGetFileByPath(Path.Combine(TestFolders.Downloads, "unknown.exe")));
+            Assert.IsType<SafeFile>(Db.GetFileByPath(safe));
+            Assert.IsType<InfectedFile>(Db.GetFileByPath(bad));
+            Assert.Null(Db.GetFileByPath(Path.Combine(TestFolders.Downloads, "unknown.exe")));
             Assert.Equal(3, Db.CountAllEntries());
 
             var day = Db.SelectDownloadDataForStatistics().Single();
@@ -98,7 +98,7 @@ namespace Security.Tests
                 Db.WriteOrUpdateSafeFile(new SafeFile(gone, DateTime.Now, "gone.exe", DateTime.Now, "")));
 
             Assert.True(store.Wait(TimeSpan.FromSeconds(20)), "the store call did not return");
-            Assert.IsType<SafeFile>(Db.GetGetFileByPath(gone));
+            Assert.IsType<SafeFile>(Db.GetFileByPath(gone));
         }
 
         [Fact]

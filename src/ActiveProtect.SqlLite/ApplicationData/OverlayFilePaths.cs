@@ -56,22 +56,22 @@ namespace ActiveProtect.SqlLite.ApplicationData
         {
             // Only records whose path no longer exists on disk are deleted; the text lists are not
             // touched here.
-            var softs = SqLiteAccess.Instance.SelectSafeFiles().Select(scannFile => (SafeFile)scannFile).Where(s => !File.Exists(s.Path));
-            foreach (var safeFile in softs)
+            var safeFiles = SqLiteAccess.Instance.SelectSafeFiles().Select(scannFile => (SafeFile)scannFile).Where(s => !File.Exists(s.Path));
+            foreach (var safeFile in safeFiles)
             {
                 SqLiteAccess.Instance.DeleteSafeFile(safeFile.Path);
             }
 
             var infected = SqLiteAccess.Instance.SelectInfectedFiles().Select(scannFile => (InfectedFile)scannFile).Where(s => !File.Exists(s.Path));
-            foreach (var safeFile in infected)
+            foreach (var infectedFile in infected)
             {
-                SqLiteAccess.Instance.DeleteInfectedFile(safeFile.Path);
+                SqLiteAccess.Instance.DeleteInfectedFile(infectedFile.Path);
             }
 
             var newFiles = SqLiteAccess.Instance.SelectNewFiles().Select(scannFile => (NewFile)scannFile).Where(s => !File.Exists(s.Path));
-            foreach (var safeFile in newFiles)
+            foreach (var newFile in newFiles)
             {
-                SqLiteAccess.Instance.DeleteNewFile(safeFile.Path);
+                SqLiteAccess.Instance.DeleteNewFile(newFile.Path);
             }
         }
 
@@ -112,7 +112,7 @@ namespace ActiveProtect.SqlLite.ApplicationData
             {
                 try
                 {
-                    File.AppendAllText(filePath, ((SqlEntry)(object)scannFile).Path + "\n");
+                    File.AppendAllText(filePath, ((SqlEntry)scannFile).Path + "\n");
                     File.SetLastAccessTime(filePath, DateTime.Now);
                 }
                 catch (Exception)
