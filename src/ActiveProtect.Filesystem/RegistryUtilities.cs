@@ -7,7 +7,6 @@ using System.Reflection;
 using ActiveProtect.Common.Bit;
 using ActiveProtect.Filesystem.Shell;
 using Microsoft.Win32;
-using RegistryKey = Microsoft.Win32.RegistryKey;
 
 namespace ActiveProtect.Filesystem
 {
@@ -23,17 +22,17 @@ namespace ActiveProtect.Filesystem
 		/// </summary>
 		const string RegistryPrefix = "   ";
 		/// <summary>
-		/// When read is true the overlay root is opened with write access, so the same flag that
+		/// When writable is true the overlay root is opened with write access, so the same flag that
 		/// gives write access also allows the install path below. When all three handlers already
 		/// exist, the method returns early and nothing is copied or run.
 		/// </summary>
-		public void CheckAndArrangeObrotiaOverlays(bool read, string copyTarget = "")
+		public void CheckAndArrangeObrotiaOverlays(bool writable, string copyTarget = "")
 		{
 		    AbLog.Log.Instance.Info("CheckAndArrangeObrotiaOverlays");
             var sh = new ShellExecutionHelper();
             // OpenSubKey returns null when the key is missing. Asking for write access without
             // admin rights throws instead of returning null.
-            var reg = Registry.LocalMachine.OpenSubKey(OsBitHelper.OverlayRegistry32Bit, read); //write access necessary
+            var reg = Registry.LocalMachine.OpenSubKey(OsBitHelper.OverlayRegistry32Bit, writable); //write access necessary
 		    if (reg == null)
 		    {
                 throw new WindowsUser.InsufficientPermissionExeption("Need root access for this");
@@ -51,7 +50,7 @@ namespace ActiveProtect.Filesystem
             }
             // If any handler is missing and write access was not requested, the method throws
             // rather than installing without write access.
-            if (!read)
+            if (!writable)
             {
                 reg.Close();
                 throw new WindowsUser.InsufficientPermissionExeption("Need root access for this");
@@ -338,8 +337,7 @@ namespace ActiveProtect.Filesystem
 			// The flag is inverted: false adds the autostart entry and true removes it.
 			if (!checkedValue) //add file to autostart
 			{
-				string location = applicationPath;
-				p.StartInfo.Arguments = "true \"" + location+ @"\ActiveProtect.exe""";
+				p.StartInfo.Arguments = "true \"" + applicationPath + @"\ActiveProtect.exe""";
 				AbLog.Log.Instance.Info("p.StartInfo.Arguments  -> " + p.StartInfo.Arguments);
 			}
 			else //remove file from autostart

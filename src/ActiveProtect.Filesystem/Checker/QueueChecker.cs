@@ -95,14 +95,14 @@ namespace ActiveProtect.Filesystem.Checker
             }
            
 
-            foreach (var sarray in savedSafeFiles.Where(safeFile => 
+            foreach (var savedSafeFile in savedSafeFiles.Where(safeFile => 
                                                                     DateTime.Now > ((SafeFile)safeFile).DownloadDate.AddHours(10) && 
                                                                     ((SafeFile)safeFile).NumberOfScans < 2 ))
             {
                 try
                 {
                     //if the file was deleted
-                    var safeFile = (SafeFile) sarray;
+                    var safeFile = (SafeFile) savedSafeFile;
                     if (!File.Exists(safeFile.Path))
                     {
                         SqLiteAccess.Instance.DeleteSafeFile(safeFile.Path);
@@ -129,7 +129,7 @@ namespace ActiveProtect.Filesystem.Checker
                 }
             }
 
-            foreach (var darray in savedInfectedFiles.Where(infectedFile =>
+            foreach (var savedInfectedFile in savedInfectedFiles.Where(infectedFile =>
                                                                             ((InfectedFile) infectedFile).LastChecked <
                                                                             ((InfectedFile) infectedFile).DownloadDate
                                                                             .AddHours(2) &&
@@ -138,7 +138,7 @@ namespace ActiveProtect.Filesystem.Checker
                 try
                 {
                     //if the file was deleted
-                    var infectedFile = (InfectedFile) darray;
+                    var infectedFile = (InfectedFile) savedInfectedFile;
                     if (!File.Exists(infectedFile.Path))
                     {
                         SqLiteAccess.Instance.DeleteInfectedFile(infectedFile.Path);
@@ -190,9 +190,9 @@ namespace ActiveProtect.Filesystem.Checker
                 {
                     if (CertCheck(top.Path))
                     {
-                        var nfArray = (NewFile) top.File;
-                        SqLiteAccess.Instance.DeleteNewFile(nfArray);
-                        SqLiteAccess.Instance.WriteOrUpdateSafeFile(new SafeFile(nfArray.Path, nfArray.DownloadDate, nfArray.Filename, nfArray.DownloadDate, "", 0));
+                        var newFile = (NewFile) top.File;
+                        SqLiteAccess.Instance.DeleteNewFile(newFile);
+                        SqLiteAccess.Instance.WriteOrUpdateSafeFile(new SafeFile(newFile.Path, newFile.DownloadDate, newFile.Filename, newFile.DownloadDate, "", 0));
                         continue;
                     }
                 }
@@ -314,12 +314,12 @@ namespace ActiveProtect.Filesystem.Checker
                     {
                         if (CertCheck(top.Path))
                         {
-                            var nfArray = (NewFile) top.File;
-                            SqLiteAccess.Instance.DeleteNewFile(nfArray);
+                            var newFile = (NewFile) top.File;
+                            SqLiteAccess.Instance.DeleteNewFile(newFile);
                             try
                             {
-                                SqLiteAccess.Instance.WriteOrUpdateSafeFile(new SafeFile(nfArray.Path, nfArray.DownloadDate,
-                                    nfArray.Filename, nfArray.DownloadDate, "", 0));
+                                SqLiteAccess.Instance.WriteOrUpdateSafeFile(new SafeFile(newFile.Path, newFile.DownloadDate,
+                                    newFile.Filename, newFile.DownloadDate, "", 0));
                             }
                             catch (InvalidDataException)
                             {
@@ -370,8 +370,8 @@ namespace ActiveProtect.Filesystem.Checker
         /// </summary>
         /// <param name="result">the webservice Result</param>
         /// <param name="filetype"></param>
-        /// <param name="File">The SqlFile (can be NewFile,SafeFile,InfectedFile)</param>
-        private void EvaluateResult(WebserviceResult result, FileType filetype, IScannFile File)
+        /// <param name="file">The SqlFile (can be NewFile,SafeFile,InfectedFile)</param>
+        private void EvaluateResult(WebserviceResult result, FileType filetype, IScannFile file)
         {
             if (result.status.Equals(""))
             {
@@ -384,14 +384,14 @@ namespace ActiveProtect.Filesystem.Checker
             }
             else if (result.status.Equals(WebserviceResultStatus.Probablyclean))
             {
-                var nf = (NewFile) File;
+                var nf = (NewFile) file;
 
                 // filesize larger than x kByte?
                 try
                 {
                     if (new FileInfo(nf.Path).Length/1024 > 1024)
                     {
-                        StoreSafeFile((NewFile) File);
+                        StoreSafeFile(nf);
                         return;
                     }
 
@@ -405,31 +405,31 @@ namespace ActiveProtect.Filesystem.Checker
 
                     if (FileQueue.Instance.ProbablyClean.All(x => x.Path != nf.Path))
                     {
-                        FileQueue.Instance.ProbablyClean.Enqueue(new FsOperation(((NewFile) File).Path, File));
+                        FileQueue.Instance.ProbablyClean.Enqueue(new FsOperation(nf.Path, file));
                     }
 
                     Log.Instance.Info(nf.Path + " is probably-clean");
                 }
                 catch (Exception)
                 {
-                    SqLiteAccess.Instance.DeleteNewFile((NewFile) File);
+                    SqLiteAccess.Instance.DeleteNewFile(nf);
                 }
             }
             else if (result.status.Equals(WebserviceResultStatus.Clean))
             {
                 if (filetype != FileType.NewFile) return;
-                StoreSafeFile((NewFile) File);
-                Log.Instance.Info(((NewFile) File).Path + " is clean");
+                StoreSafeFile((NewFile) file);
+                Log.Instance.Info(((NewFile) file).Path + " is clean");
             }
             else if (result.status.Equals(WebserviceResultStatus.Infected))
             {
                 if (filetype != FileType.NewFile) return;
-                var nfArray = (NewFile) File;
-                SqLiteAccess.Instance.DeleteNewFile((NewFile) File);
+                var newFile = (NewFile) file;
+                SqLiteAccess.Instance.DeleteNewFile(newFile);
 
                 //save infected file
-                InfectedFile sqlInfectedFile = new InfectedFile(nfArray.Path, DateTime.Now, 1,
-                    ((NewFile) File).Filename, ((NewFile) File).DownloadDate, result.url);
+                InfectedFile sqlInfectedFile = new InfectedFile(newFile.Path, DateTime.Now, 1,
+                    newFile.Filename, newFile.DownloadDate, result.url);
 
                 _progress.Report(sqlInfectedFile);
 
@@ -448,7 +448,7 @@ namespace ActiveProtect.Filesystem.Checker
             }
             else if (result.status.Equals(WebserviceResultStatus.UploadAgain))
             {
-                var nf = (NewFile) File;
+                var nf = (NewFile) file;
 
                 try
                 {
@@ -463,17 +463,17 @@ namespace ActiveProtect.Filesystem.Checker
 
                     if (FileQueue.Instance.ProbablyClean.All(x => x.Path != nf.Path))
                     {
-                        FileQueue.Instance.ProbablyClean.Enqueue(new FsOperation(((NewFile) File).Path, File));
+                        FileQueue.Instance.ProbablyClean.Enqueue(new FsOperation(nf.Path, file));
                     }
 
                     Log.Instance.Info(nf.Path + " is probably-clean");
                 }
                 catch (Exception)
                 {
-                    SqLiteAccess.Instance.DeleteNewFile((NewFile) File);
+                    SqLiteAccess.Instance.DeleteNewFile(nf);
                 }
             }
-            _progressScanPerformed.Report(File);
+            _progressScanPerformed.Report(file);
         }
 
         private void StoreSafeFile(NewFile nf, string url = "")
@@ -490,7 +490,7 @@ namespace ActiveProtect.Filesystem.Checker
         }
 
         /// <summary>
-        /// Stops alle Scannino-Hilfsthreads
+        /// Stops all scanning helper threads
         /// Note: Do NOT call <see cref="System.Diagnostics.Process.Kill()"/> --> Deadlock
         /// </summary>
         public void KillAllScannningThreads()

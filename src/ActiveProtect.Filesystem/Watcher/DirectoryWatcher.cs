@@ -156,8 +156,8 @@ namespace ActiveProtect.Filesystem.Watcher
                 {
                     // A new file is found only when the count changes. A delete and an add within
                     // the same second cancel out and are missed.
-                    var less = System.Linq.Enumerable.Except(newContent, actualContent).ToList();
-                    foreach (var file in less)
+                    var addedFiles = newContent.Except(actualContent).ToList();
+                    foreach (var file in addedFiles)
                     {
                         this.OnItemChanged(null, new FileSystemEventArgs(WatcherChangeTypes.Changed, Path.GetDirectoryName(file), Path.GetFileName(file)));
                     }
@@ -195,7 +195,7 @@ namespace ActiveProtect.Filesystem.Watcher
             var info = new FileInfo(fullPath);
             // Formatting and parsing the time again drops the sub-second part and goes through the
             // current culture.
-            var newFile = new NewFile(new FileInfo(fullPath).FullName, name, DateTime.Parse(info.CreationTime.ToString()));
+            var newFile = new NewFile(info.FullName, name, DateTime.Parse(info.CreationTime.ToString()));
             try
             {
                 newFile.Id = SqLiteAccess.Instance.WriteOrUpdateNewFile(newFile);
@@ -208,8 +208,7 @@ namespace ActiveProtect.Filesystem.Watcher
                 return;
             }
            
-            FsOperation fialOp = new FsOperation(fullPath, newFile);
-            FileQueue.Instance.NewFileQueue.Enqueue(fialOp);
+            FileQueue.Instance.NewFileQueue.Enqueue(new FsOperation(fullPath, newFile));
         }
 
         private async Task<bool> WaitForCompleteCopy(FileSystemEventArgs e)
