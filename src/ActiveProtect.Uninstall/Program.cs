@@ -60,14 +60,14 @@ namespace ActiveProtect.Uninstall
             Log.Instance.Info("Rename done");
             Console.WriteLine("Rename done");
 
-            string installDir = Directory.GetParent(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)).FullName;
-            installDir = Path.Combine(installDir, "tmp") + "\\uninstall.bat";
+            string batchFile = Directory.GetParent(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)).FullName;
+            batchFile = Path.Combine(batchFile, "tmp") + "\\uninstall.bat";
             
-            Log.Instance.Info($"batfile: {installDir}");
-            Console.WriteLine($"batfile: {installDir}");
+            Log.Instance.Info($"batfile: {batchFile}");
+            Console.WriteLine($"batfile: {batchFile}");
 
             // execute batch and capture std-output and error-output
-            Process process = Process.Start(new ProcessStartInfo("cmd.exe", "/c \"\"" + installDir + "\"\"")
+            Process process = Process.Start(new ProcessStartInfo("cmd.exe", "/c \"\"" + batchFile + "\"\"")
             {
                 CreateNoWindow = true,
                 UseShellExecute = false,
@@ -91,7 +91,7 @@ namespace ActiveProtect.Uninstall
                 Log.Instance.Info($"error>>{(String.IsNullOrEmpty(errorInfo) ? "(none)" : errorInfo)}");
                 Console.WriteLine($"error>>{(String.IsNullOrEmpty(errorInfo) ? "(none)" : errorInfo)}");
                 Log.Instance.Info($"ExitCode: {exitCode} ExecuteCommand");
-                Console.WriteLine($"ExitCode: {exitCode}", "ExecuteCommand");
+                Console.WriteLine($"ExitCode: {exitCode}");
                 process.Close();
             }
         }
