@@ -2,7 +2,6 @@ using AbCommons.Models;
 using AbLog;
 using ActiveProtect.Filesystem;
 using ActiveProtect.Filesystem.WindowsUser;
-using ActiveProtect.RegistryScanner.Properties;
 using System;
 using System.IO;
 using System.Reflection;
