@@ -23,7 +23,7 @@ namespace ActiveProtect.Overlay.Scanned
             // than creating it; without it there is no overlay.
             try
             {
-                using (FileStream fs = new FileStream(Path.Combine(Path.Combine((Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Obrotia")), "ActiveProtect"), "scanned.cry"), FileMode.Open, FileAccess.Read))
+                using (FileStream fs = new FileStream(Path.Combine(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Obrotia"), "ActiveProtect"), "scanned.cry"), FileMode.Open, FileAccess.Read))
                 {
                     using (StreamReader reader = new StreamReader(fs))
                     {
