@@ -11,6 +11,7 @@ using ActiveProtect.Common.SqlModel;
 using ActiveProtect.Filesystem;
 using ActiveProtect.Model;
 using ActiveProtect.SqlLite;
+using ActiveProtect.SqlLite.ApplicationData;
 using ActiveProtect.View.PopUps.StartUpTutorial;
 using ActiveProtect.View.Windows;
 using ActiveProtect.ViewModel.ViewModels;
@@ -46,7 +47,7 @@ namespace ActiveProtect
         #region Public Properties
 
         public TaskbarIcon NotifyIcon;
-        private static ActiveProtect.Common.SqlModel.InfectedFile _lastInfectedFile;
+        private static InfectedFile _lastInfectedFile;
         private static AppInformation _appInforamtion;
 
 
@@ -274,8 +275,7 @@ namespace ActiveProtect
             
             if (tray != null)
             {
-                var mystring = tray.ToString();
-               NotifyIcon.ShowBalloonTip("ActiveProtect", mystring, BalloonIcon.Info);
+               NotifyIcon.ShowBalloonTip("ActiveProtect", tray.ToString(), BalloonIcon.Info);
 
             }
 
@@ -328,7 +328,7 @@ namespace ActiveProtect
 
                 AbLog.Log.Instance.Info("Start external exe file");
 
-                var prop = new Process
+                var scanner = new Process
                 {
                     StartInfo =
                     {
@@ -341,25 +341,25 @@ namespace ActiveProtect
                 // elevation to start the scanner.
                 if (Environment.OSVersion.Version.Major >= 6)
                 {
-                    prop.StartInfo.Verb = "runas";
+                    scanner.StartInfo.Verb = "runas";
                 }
 
-                prop.EnableRaisingEvents = true;
+                scanner.EnableRaisingEvents = true;
                 try
                 {
                     // The scanner gets the TipScreen flag as text. With the flags set in
                     // EvaluateCompilerFeatureFlags, this is "True".
-                    prop.StartInfo.Arguments = AppInformation.Features.TipScreen.ToString();
-                    prop.Start();
+                    scanner.StartInfo.Arguments = AppInformation.Features.TipScreen.ToString();
+                    scanner.Start();
                     // the keys are compared once the scanner has made its changes
-                    prop.WaitForExit();
+                    scanner.WaitForExit();
                 }
                 catch (Exception)
                 {
                     // If the scanner cannot start, for example because elevation was declined,
                     // this return skips CleanOverlay below. The finally block still runs.
                     reg32?.Close();
-                    prop.Dispose();
+                    scanner.Dispose();
                     return;
                 }
 
@@ -370,8 +370,8 @@ namespace ActiveProtect
 
                     // The popup appears only when a key was missing before the scanner ran and
                     // every key is present now.
-                    var containsMissingKeys = registryValuesAfterScan.All(c => c);
-                    if (containsMissingKeys)
+                    var allKeysPresent = registryValuesAfterScan.All(c => c);
+                    if (allKeysPresent)
                     {
                         if (registryValues.Contains(false))
                         {
@@ -382,7 +382,7 @@ namespace ActiveProtect
 
                 }
                 reg32?.Close();
-                prop.Dispose();
+                scanner.Dispose();
 
                 ChangeAutostart();
             }
@@ -412,15 +412,15 @@ namespace ActiveProtect
 
         private void CleanOverlay()
         {
-            ActiveProtect.SqlLite.ApplicationData.OverlayFilePaths.Clean(FileType.SafeFile);
-            ActiveProtect.SqlLite.ApplicationData.OverlayFilePaths.Clean(FileType.InfectedFile);
-            ActiveProtect.SqlLite.ApplicationData.OverlayFilePaths.Clean(FileType.NewFile);
+            OverlayFilePaths.Clean(FileType.SafeFile);
+            OverlayFilePaths.Clean(FileType.InfectedFile);
+            OverlayFilePaths.Clean(FileType.NewFile);
         }
 
         /// <summary>
         /// The null check comes first so FileEquals never reads the Path of an unset last file.
         /// </summary>
-        private static void NewInfectedItem(ActiveProtect.Common.SqlModel.InfectedFile value)
+        private static void NewInfectedItem(InfectedFile value)
         {
             if (_lastInfectedFile == null || !FileEquals(value))
             {
@@ -435,7 +435,7 @@ namespace ActiveProtect
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        private static bool FileEquals(ActiveProtect.Common.SqlModel.InfectedFile value)
+        private static bool FileEquals(InfectedFile value)
         {
             var lastDetected = _lastInfectedFile.LastChecked;
             lastDetected = lastDetected.Add(new TimeSpan(0, 0, 0, 30));
@@ -455,9 +455,9 @@ namespace ActiveProtect
         {
             try
             {
-                ActiveProtect.SqlLite.ApplicationData.OverlayFilePaths.Clean(FileType.SafeFile);
-                ActiveProtect.SqlLite.ApplicationData.OverlayFilePaths.Clean(FileType.InfectedFile);
-                ActiveProtect.SqlLite.ApplicationData.OverlayFilePaths.Clean(FileType.NewFile);
+                OverlayFilePaths.Clean(FileType.SafeFile);
+                OverlayFilePaths.Clean(FileType.InfectedFile);
+                OverlayFilePaths.Clean(FileType.NewFile);
             }
             catch (Exception)
             {

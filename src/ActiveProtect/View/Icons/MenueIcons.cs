@@ -1,7 +1,7 @@
 using ActiveProtect.View.Controls;
 using ActiveProtect.ViewModel.ViewModels;
 
-namespace Activeprotect.View.Icons
+namespace ActiveProtect.View.Icons
 {
     /// <summary>
     /// The menus window's navigation icons: buttons for the three pages (their art is a blank

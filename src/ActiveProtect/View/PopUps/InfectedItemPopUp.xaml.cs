@@ -17,7 +17,7 @@ namespace ActiveProtect.View.PopUps
             set { SetValue(BalloonTextProperty, value); }
         }
 
-        // Using a DependencyProperty as the backing store for BalloonText.  This enablbool animation, styling, binding, etc...
+        // Using a DependencyProperty as the backing store for BalloonText.  This enables animation, styling, binding, etc...
         public static readonly DependencyProperty BalloonTextProperty =
             DependencyProperty.Register("BalloonText", typeof(string), typeof(InfectedItemPopUp), new FrameworkPropertyMetadata(""));
 

@@ -18,7 +18,7 @@ namespace ActiveProtect.View.PopUps
             set { SetValue(BalloonTextProperty, value); }
         }
 
-        // Using a DependencyProperty as the backing store for BalloonText.  This enablbool animation, styling, binding, etc...
+        // Using a DependencyProperty as the backing store for BalloonText.  This enables animation, styling, binding, etc...
         public static readonly DependencyProperty BalloonTextProperty =
             DependencyProperty.Register("BalloonText", typeof(string), typeof(LogoutPopUp), new FrameworkPropertyMetadata(""));
 
@@ -38,11 +38,11 @@ namespace ActiveProtect.View.PopUps
             TaskbarIcon.AddBalloonClosingHandler(this, OnLogoutItemPopUpClosing);
         }
 
-        public LogoutPopUp(RegistryChangedViewModel infectedItemViewModel)
+        public LogoutPopUp(RegistryChangedViewModel registryChangedViewModel)
         {
             InitializeComponent();
             TaskbarIcon.AddBalloonClosingHandler(this, OnLogoutItemPopUpClosing);
-            _registryChangedViewModel = infectedItemViewModel;
+            _registryChangedViewModel = registryChangedViewModel;
 
             // Set after InitializeComponent, so it replaces any DataContext the XAML assigned.
             DataContext = _registryChangedViewModel;
