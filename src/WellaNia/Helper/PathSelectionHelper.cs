@@ -13,7 +13,7 @@ namespace WellaNia.Helper
                 return dialog.ShowDialog() == DialogResult.OK ? dialog.SelectedPath : null;
         }
 
-        public static string SelectLangaugeFilePath(string title)
+        public static string SelectLanguageFilePath(string title)
         {
             var dialog = new Microsoft.Win32.OpenFileDialog { Title = title, Filter = "Language files (*.lang)|*.lang" };
             return dialog.ShowDialog() == true ? dialog.FileName : null;

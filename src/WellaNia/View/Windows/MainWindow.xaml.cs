@@ -18,7 +18,7 @@ namespace WellaNia.View.Windows
 		/// handler without asking again.
 		/// </summary>
 		public bool ForceClose = false;
-		public static RoutedCommand MyCommand = new RoutedCommand();
+		public static RoutedCommand DeveloperMode = new RoutedCommand();
 		public static RoutedCommand NewEntry = new RoutedCommand();
 
 		/// <summary>
@@ -123,21 +123,21 @@ namespace WellaNia.View.Windows
 		private void MainWindow_OnLoaded(object sender, RoutedEventArgs e)
 		{
 			// Index 0 is the executable. Index 1 is the file to open and index 2 the optional
-			// password.
+			// language.
 			string[] commandLineArgs = Environment.GetCommandLineArgs();
 
-			string password = null;
+			string language = null;
 
 			if (commandLineArgs.Length > 2)
 			{
-				password = commandLineArgs[2];
+				language = commandLineArgs[2];
 			}
 
 			if (commandLineArgs.Length > 1)
 			{
 				if (File.Exists(commandLineArgs[1]))
 				{
-					DataContext = new MainViewModel(commandLineArgs[1], password);
+					DataContext = new MainViewModel(commandLineArgs[1], language);
 				}
 				else
 				{
@@ -151,18 +151,18 @@ namespace WellaNia.View.Windows
 						InternalMessageBoxHelper.Show(wrongParameterHeader, string.Format(wrongParameterContent, commandLineArgs[1]), InternalMessageBoxImage.Warning, MessageBoxButton.OK, null);
 					}
 
-					// A missing file still starts the editor, with the password but without a
+					// A missing file still starts the editor, with the language but without a
 					// file.
-					DataContext = new MainViewModel(password);
+					DataContext = new MainViewModel(language);
 				}
 			}
 			else
 			{
-				DataContext = new MainViewModel(password);
+				DataContext = new MainViewModel(language);
 			}
 			
 			// Ctrl+D is attached only after the DataContext exists, because the handler reads it.
-			MyCommand.InputGestures.Add(new KeyGesture(Key.D, ModifierKeys.Control));
+			DeveloperMode.InputGestures.Add(new KeyGesture(Key.D, ModifierKeys.Control));
 		}
 	}
 }

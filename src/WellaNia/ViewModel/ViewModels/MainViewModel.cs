@@ -369,7 +369,7 @@ namespace WellaNia.ViewModel.ViewModels
 
 		#endregion
 
-		#region ICommandCommands
+		#region Commands
 
 		private RelayCommand _targetChangedCommand;
 		private RelayCommand _languageChangeCancelCommand;
@@ -436,7 +436,7 @@ namespace WellaNia.ViewModel.ViewModels
 					{
 						var fileDialogLanguageFileString = Application.Current.FindResource("WellaNia.SelectLanguageFile") as string;
 
-						string langFile = PathSelectionHelper.SelectLangaugeFilePath(fileDialogLanguageFileString);
+						string langFile = PathSelectionHelper.SelectLanguageFilePath(fileDialogLanguageFileString);
 
 						var selectedLanguage = this.LoadFiles(langFile);
 						this.FillMetadata(selectedLanguage);
@@ -605,8 +605,7 @@ namespace WellaNia.ViewModel.ViewModels
 			{
 				foreach (var language in list)
 				{
-					var lang = language;
-					var dic = lang.LanguageDictionary;
+					var dic = language.LanguageDictionary;
 
 					if (dic != null)
 					{
@@ -631,24 +630,23 @@ namespace WellaNia.ViewModel.ViewModels
 		{
 			if (this.Rows != null && this.Rows.Count > 0)
 			{
-				var langFlash = source;
-				if (langFlash != null && this._languages != null && this._languages.Count > 0)
+				if (source != null && this._languages != null && this._languages.Count > 0)
 				{
 					foreach (var pair in this._languages)
 					{
-						var old = pair.Value.Find(p => p.LanguageMeta.LanguageName.Equals(source.LanguageName));
+						var sourceTranslation = pair.Value.Find(p => p.LanguageMeta.LanguageName.Equals(source.LanguageName));
 						var english = pair.Value.Find(p => p.LanguageMeta.LanguageName.Equals("en"));
 
-						ResourceDictionary lang = null;
-						ResourceDictionary eng = null;
+						ResourceDictionary sourceDictionary = null;
+						ResourceDictionary englishDictionary = null;
 
-						if (old != null)
+						if (sourceTranslation != null)
 						{
-							lang = old.LanguageDictionary;
+							sourceDictionary = sourceTranslation.LanguageDictionary;
 						}
 						if (english != null)
 						{
-							eng = english.LanguageDictionary;
+							englishDictionary = english.LanguageDictionary;
 						}
 
 						var rowsToSet = this.Rows.Where(p => pair.Key.Equals(p.Project)).ToList();
@@ -658,10 +656,10 @@ namespace WellaNia.ViewModel.ViewModels
 							foreach (var row in rowsToSet)
 							{
 								string value = null;
-								if (lang != null)
-									value = lang[row.Key] as string;
-								if (value == null && eng != null)
-									value = eng[row.Key] as string;
+								if (sourceDictionary != null)
+									value = sourceDictionary[row.Key] as string;
+								if (value == null && englishDictionary != null)
+									value = englishDictionary[row.Key] as string;
 								row.Source = value;
 							}
 						}
@@ -711,8 +709,7 @@ namespace WellaNia.ViewModel.ViewModels
 								{
 									foreach (var row in rowsToSet)
 									{
-										var value = dic[row.Key] as string;
-										row.Target = value;
+										row.Target = dic[row.Key] as string;
 									}
 								}
 							}
@@ -772,7 +769,7 @@ namespace WellaNia.ViewModel.ViewModels
 			return false;
 		}
 
-		private void SaveMainAssemblyLangaugeFile(
+		private void SaveMainAssemblyLanguageFile(
 			LanguageMeta selectedMainLanguageMeta,
 			ref List<string> filesToStore)
 		{
@@ -797,7 +794,7 @@ namespace WellaNia.ViewModel.ViewModels
 			}
 		}
 
-		private void SaveOtherLangaugeFile(string assemblyName, LanguageMeta selectedMainLanguageMeta, ref List<string> filesToStore)
+		private void SaveOtherLanguageFile(string assemblyName, LanguageMeta selectedMainLanguageMeta, ref List<string> filesToStore)
 		{
 			var result = this.Rows.Where(p => assemblyName.Equals(p.Project) && !string.IsNullOrEmpty(p.Target));
 
@@ -813,7 +810,7 @@ namespace WellaNia.ViewModel.ViewModels
 
 					if (langMeta != null)
 					{
-						langMeta.Version = ++langMeta.Version;
+						++langMeta.Version;
 						langMeta.Translator = this.Translator;
 						langMeta.DateOfTranslation = DateTime.Now;
 					}
@@ -847,13 +844,13 @@ namespace WellaNia.ViewModel.ViewModels
 					try
 					{
 						// This has to be saved at first!
-						this.SaveMainAssemblyLangaugeFile(languageMeta, ref filesToStore);
+						this.SaveMainAssemblyLanguageFile(languageMeta, ref filesToStore);
 
 						foreach (var allLanguages in this._languages)
 						{
 							if (!allLanguages.Key.Equals(this.AppName))
 							{
-								this.SaveOtherLangaugeFile(allLanguages.Key, languageMeta, ref filesToStore);
+								this.SaveOtherLanguageFile(allLanguages.Key, languageMeta, ref filesToStore);
 							}
 						}
 					}
