@@ -62,11 +62,11 @@ namespace WellaNia.View.Behavior
 			{
 				if (!(bool)comboBox.Tag)
 				{
-					var bndExp = comboBox.GetBindingExpression(Selector.SelectedItemProperty);
+					var bindingExpression = comboBox.GetBindingExpression(Selector.SelectedItemProperty);
 
 					var item = (LanguageMeta) comboBox.SelectedItem;
 
-					bndExp?.UpdateSource();
+					bindingExpression?.UpdateSource();
 				}
 			}
 		}
@@ -77,23 +77,23 @@ namespace WellaNia.View.Behavior
 			{
 				if (!(bool)comboBox.Tag)
 				{
-					var bndExp = comboBox.GetBindingExpression(Selector.SelectedItemProperty);
+					var bindingExpression = comboBox.GetBindingExpression(Selector.SelectedItemProperty);
 
-					if (bndExp != null)
+					if (bindingExpression != null)
 					{
 						// Nothing removed means a first selection, which gets no prompt.
 						if (e.RemovedItems.Count != 0)
 						{
-							string messageItem = Application.Current.FindResource("WellaNia.PossibleDataLoss") as string;
+							string title = Application.Current.FindResource("WellaNia.PossibleDataLoss") as string;
 							string message = Application.Current.FindResource("WellaNia.PossibleDataLossLanguageChange") as string;
 
 							// The prompt is asynchronous; the combo box shows the new item until
 							// the answer comes.
-							InternalMessageBoxHelper.Show(messageItem, message, InternalMessageBoxImage.Question, MessageBoxButton.YesNo, result =>
+							InternalMessageBoxHelper.Show(title, message, InternalMessageBoxImage.Question, MessageBoxButton.YesNo, result =>
 							{
 								if (result == MessageBoxResult.Yes)
 								{
-									bndExp.UpdateSource();
+									bindingExpression.UpdateSource();
 								}
 
 								else
@@ -101,7 +101,7 @@ namespace WellaNia.View.Behavior
 									// Tag stays true while UpdateTarget restores the old item, so
 									// the SelectionChanged it raises does not prompt again.
 									comboBox.Tag = true;
-									bndExp.UpdateTarget();
+									bindingExpression.UpdateTarget();
 									comboBox.Tag = false;
 								}
 							});

@@ -27,7 +27,7 @@ namespace WellaNia.View.Views
 		private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			if (e.PropertyName == nameof(MainViewModel.ShowLanguageSelectionDialog))
-				ShowLanguageSelectionDialogM();
+				ShowLanguageSelectionDialog();
 		}
 
 		/// <summary>
@@ -50,7 +50,7 @@ namespace WellaNia.View.Views
 		/// <summary>
 		/// The event starts at this view and bubbles up to its ancestors.
 		/// </summary>
-		public void ShowLanguageSelectionDialogM()
+		public void ShowLanguageSelectionDialog()
 		{
 			RaiseEvent(new RoutedEventArgs(AddNewLanguageEvent));
 		}

@@ -62,10 +62,10 @@ namespace WellaNia.View.Windows
 						// set.
 						e.Cancel = true;
 
-						var messageItem = Application.Current.FindResource("WellaNia.PossibleDataLoss") as string;
+						var title = Application.Current.FindResource("WellaNia.PossibleDataLoss") as string;
 						var message = Application.Current.FindResource("WellaNia.PossibleDataLossAppClosing") as string;
 
-						InternalMessageBoxHelper.Show(messageItem, message, InternalMessageBoxImage.Warning, MessageBoxButton.YesNo, result =>
+						InternalMessageBoxHelper.Show(title, message, InternalMessageBoxImage.Warning, MessageBoxButton.YesNo, result =>
 						{
 							if (result == MessageBoxResult.Yes)
 							{
