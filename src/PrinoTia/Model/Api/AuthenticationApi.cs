@@ -173,8 +173,8 @@ namespace PrinoTia.Model.Api
         private static string GetWindowsUser()
         {
             using (var searcher = new ManagementObjectSearcher("SELECT UserName FROM Win32_ComputerSystem"))
-            using (var ccc = searcher.Get())
-                return ccc.Cast<ManagementBaseObject>().Select(obj => obj["UserName"].ToString()).FirstOrDefault();
+            using (var computerSystems = searcher.Get())
+                return computerSystems.Cast<ManagementBaseObject>().Select(obj => obj["UserName"].ToString()).FirstOrDefault();
         }
     }
 }

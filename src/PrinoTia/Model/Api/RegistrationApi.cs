@@ -48,36 +48,36 @@ namespace PrinoTia.Model.Api
             json.Add(ParameterEmail, GetUser().Email);
             json.Add(ParameterOsVersion, WindowsVersionHelper.VersionString);
             json.Add(ParameterOsLang, CultureInfo.CurrentUICulture.Name);
-            var ps = new JArray();
-            json.Add(ParameterPrograms, ps);
-            var counter = false;
+            var programs = new JArray();
+            json.Add(ParameterPrograms, programs);
+            var anythingToTrack = false;
             var sent = new HashSet<string>();
             foreach (var program in Registration.Programs)
             {
-                var p = new JObject();
-                p.Add(ParameterAppId, program.AppId);
-                ps.Add(p);
+                var programJson = new JObject();
+                programJson.Add(ParameterAppId, program.AppId);
+                programs.Add(programJson);
 
-                var js = new JArray();
-                p.Add(ParameterVersions, js);
+                var versions = new JArray();
+                programJson.Add(ParameterVersions, versions);
 
                 foreach (var version in program.InstallationDates.Values)
                 {
                     if (version.IsTracked) continue;
 
-                    counter = true;
+                    anythingToTrack = true;
                     sent.Add(program.AppId + "|" + version.GetVersionString() + "|" + version.Affiliate);
 
-                    var j = new JObject();
-                    j.Add(ParameterAffiliate, version.Affiliate);
-                    j.Add(ParameterVersion, version.GetVersionString());
-                    j.Add(ParameterActivationDate, version.InstallationTime.ToLongDateString());
-                    js.Add(j);
+                    var versionJson = new JObject();
+                    versionJson.Add(ParameterAffiliate, version.Affiliate);
+                    versionJson.Add(ParameterVersion, version.GetVersionString());
+                    versionJson.Add(ParameterActivationDate, version.InstallationTime.ToLongDateString());
+                    versions.Add(versionJson);
                 }
             }
 
             //nothing to track
-            if (!counter) return true;
+            if (!anythingToTrack) return true;
 
             var data = new Dictionary<string, string>
             {
