@@ -66,10 +66,10 @@ namespace ActiveProtect.View.Controls
         /// Writes the new value back through the setter. WPF suppresses equal-value changes, so the
         /// callback does not loop.
         /// </summary>
-        private static void OnButtonLabellingChanged(DependencyObject labelling,
+        private static void OnButtonLabellingChanged(DependencyObject d,
                                                      DependencyPropertyChangedEventArgs eventArgs)
         {
-            NavigationButton navigationButton = (NavigationButton)labelling;
+            NavigationButton navigationButton = (NavigationButton)d;
             navigationButton.ButtonLabelling = (string)eventArgs.NewValue;
         }
 
